@@ -1,0 +1,15 @@
+using NiceIO;
+using Unity.IL2CPP.Building;
+
+namespace Unity.IL2CPP.Common.Profiles
+{
+    /// <summary>
+    /// AOT profile for PS5 on x64. The two path names select its distribution folder.
+    /// </summary>
+    public class UnityAot2PS5X64Profile : UnityAot2Profile
+    {
+        protected override string PlatformNameInPath => "ps5";
+        protected override string ArchitectureNameInPath => "x64";
+        public override RuntimePlatform Platform { get; } = new PS5RuntimePlatform();
+    }
+}

@@ -1,0 +1,15 @@
+using NiceIO;
+using Unity.IL2CPP.Building;
+
+namespace Unity.IL2CPP.Common.Profiles
+{
+    /// <summary>
+    /// AOT profile for Windows on x64. The path platform segment is "win".
+    /// </summary>
+    public class UnityAot2WindowsX64Profile : UnityAot2Profile
+    {
+        protected override string PlatformNameInPath => "win";
+        protected override string ArchitectureNameInPath => "x64";
+        public override RuntimePlatform Platform { get; } = new WindowsDesktopRuntimePlatform();
+    }
+}

@@ -1,0 +1,5 @@
+namespace Unity.IL2CPP.InternalizedMapping;
+
+public class MappingWriter
+{
+}
