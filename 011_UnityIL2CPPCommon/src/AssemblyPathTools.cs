@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.Versioning;
 using Unity.IL2CPP.Common;
+using Unity.IL2CPP.Utilities;
 using NiceIO;
 
 namespace Unity.IL2CPP.Common
@@ -142,7 +143,7 @@ namespace Unity.IL2CPP.Common
             var withExe = ExtensionWithDotForCurrentPlatform();
             if (tfmDir.Combine(assemblyName + withExe).FileExists(""))
             {
-                return ".exe";
+                return withExe;
             }
             else if (tfmDir.Combine(assemblyName + ".dll").FileExists(""))
             {

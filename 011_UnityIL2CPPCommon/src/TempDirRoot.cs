@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Threading;
+using NiceIO;
+
+namespace Unity.IL2CPP.Common;
+
+public static class TempDir
+{
+    /// <summary>
+    /// The folder under the system temp folder that holds this program's temporary files; made on
+    /// first read.
+    /// </summary>
+    public static NPath Il2CppTemporaryDirectoryRoot => Path.GetTempPath().ToNPath().Combine("il2cpp").EnsureDirectoryExists();
+
+    /// <summary>
+    /// Cleaning up must not fail the work that used the folder: an entry still held open (by a
+    /// process that is exiting, or a scanner) is retried a few times and then left behind.
+    /// </summary>
+    public static void ForgivingCleanDirectory(NPath directory, bool deleteRootDirectory)
+    {
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                if (deleteRootDirectory)
+                    directory.Delete();
+                else
+                    directory.DeleteContents();
+                return;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                if (attempt == 3)
+                    return;
+                Thread.Sleep(100 * attempt);
+            }
+        }
+    }
+}
