@@ -18,19 +18,19 @@ namespace Unity.IL2CPP.Bee.BuildLogic
     {
         NativeProgramAsLibrary LackeyLibrary { get; }
 
-        protected static bool IsWindowsExecutable(NativeProgramConfiguration npc)
+        protected static bool IsWindowsExecutable(CompilationRequestConfiguration npc)
         {
             // A program counts as an executable only when its output extension equals the
             // toolchain's executable extension, so a custom extension makes this false.
             return npc.CompilationSettings.OutputFileExtension == npc.ToolChain.ExecutableFormat.Extension;
         }
 
-        protected static bool IsWindowsDll(NativeProgramConfiguration npc)
+        protected static bool IsWindowsDll(CompilationRequestConfiguration npc)
         {
             return npc.CompilationSettings.OutputFileExtension == npc.ToolChain.DynamicLibraryFormat.Extension;
         }
 
-        protected static bool GenerateUSymFile(NativeProgramConfiguration npc)
+        protected static bool GenerateUSymFile(CompilationRequestConfiguration npc)
         {
             return npc.SettingsForConversionAndCompilation.GenerateUsymFile;
         }
