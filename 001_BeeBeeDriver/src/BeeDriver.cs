@@ -11,6 +11,7 @@ using System.Diagnostics;
 using static ProcessExtensions;
 using Bee.GenericJsonFiles;
 using NiceIO;
+using Unity.TinyProfiler;
 
 namespace Bee.BeeDriver
 {
