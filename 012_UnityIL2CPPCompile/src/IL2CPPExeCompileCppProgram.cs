@@ -100,7 +100,7 @@ namespace Unity.IL2CPP.Compile
                 // exception message only carries the short result text.
                 using (var failureReasonWriter = new StringWriter())
                 {
-                    beeResult.WriteSummary(failureReasonWriter, detailLevel: 1);
+                    beeResult.WriteSummary(failureReasonWriter, maxFailedNodesToReport: 1);
                     ConsoleOutput.Error.WriteLine(failureReasonWriter.ToString());
                     throw new CompileFailedException(beeResult.ToString());
                 }
