@@ -95,7 +95,7 @@ namespace Tests
                 Assert.Contains($" {part} ", compile);
             var library = root.Combine($"artifacts/il2cpp/{config.Identifier}/il2cpp.so");
             Assert.Contains($" -shared {root}/artifacts/il2cpp/{config.Identifier}/obj/runtime_", CommandFor("Link_Linux_x64", "il2cpp.so"));
-            Assert.Matches($"^{Regex.Escape(root.ToString())}/llvm/bin/clang\\+\\+ --target=\\S+ --sysroot=\\S+ \\S+/[ab]_\\w+\\.o \\S+/[ab]_\\w+\\.o {Regex.Escape(library.ToString())} '-Wl,-rpath,\\$ORIGIN' -Wl,--export-dynamic -o \\S+/artifacts/game/{config.Identifier}/game$", CommandFor("Link_Linux_x64", "game"));
+            Assert.Matches($"^{Regex.Escape(root.ToString())}/llvm/bin/clang\\+\\+ --target=\\S+ --sysroot=\\S+ \\S+/[ab]_\\w+\\.o \\S+/[ab]_\\w+\\.o {Regex.Escape(library.ToString())}(?: -Wl,-rpath-link,\\S+)* '-Wl,-rpath,\\$ORIGIN' -Wl,--export-dynamic -o \\S+/artifacts/game/{config.Identifier}/game$", CommandFor("Link_Linux_x64", "game"));
 
             // As the back end does: in the order set up (libraries first), output folders made first.
             foreach (var action in Backend.Current.Actions)

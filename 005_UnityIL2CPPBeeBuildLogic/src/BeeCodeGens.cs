@@ -26,7 +26,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
                 case nameof(BuildConfiguration.Release):
                 case nameof(BuildConfiguration.UndefinedBehaviorSanitizer):
                     return CodeGen.Release;
-                // Neither name is a BuildConfiguration member, so they only arrive through the
+                // ReleaseSize is not a BuildConfiguration member, so it only arrives through the
                 // string overload.
                 case "ReleasePlus":
                 case "ReleaseSize":

@@ -170,7 +170,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.MacOSX
     /// <summary>
     /// Only the x64 benchmark build is referenced, whatever the target architecture.
     /// </summary>
-    private NPath GoogleBenchmarkDirectory => EnvironmentData.Il2CppDepsDirectory.Combine("google-benchmark-mac-x64");
+    private NPath GoogleBenchmarkDirectory => EnvironmentData.Il2CppDepsDirectory?.Combine("google-benchmark-mac-x64");
 
     public override void ConfigureGeneratedCodeProgram(NativeProgram generatedCodeProgram)
     {

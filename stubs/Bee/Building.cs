@@ -185,8 +185,12 @@ namespace Bee.NativeProgramSupport.Building
                 result.Built = kind == OutputKind.Executable
                     ? new Executable { MainBinary = binary, SupportFiles = deployables }
                     : new DynamicLibrary { MainBinary = binary, SupportFiles = deployables };
-                // Whoever links this dynamic library loads it from its own folder and deploys it there.
+                // Whoever links this dynamic library loads it from its own folder and deploys it there;
+                // a GNU-style linker finds the dynamic libraries it needs in turn through -rpath-link.
                 result.LinkItems = new List<LinkItem> { new LinkItem(ClangLikeCommandLine.Quote(binary), binary) };
+                if (toolChain.Sdk is not XcodeSdk)
+                    result.LinkItems.AddRange(linkItems.Where(i => i.Argument.StartsWith("-Wl,-rpath-link,") || i.File != null && i.File.HasExtension(toolChain.DynamicLibraryFormat.Extension))
+                        .Select(i => i.File == null ? i : new LinkItem(ClangLikeCommandLine.Quote("-Wl,-rpath-link," + i.File.Parent), null)).Distinct());
                 result.Deployables = new List<IDeployable> { result.Built };
                 result.BundleObjects = new List<NPath>();
                 result.NeedsLoaderPath = true;
@@ -441,6 +445,9 @@ namespace Bee.NativeProgramSupport.Building
             }
 
             args.AddRange(linker.CustomFlags);
+            // Programs linking a dynamic library record its file name, not the path it was built at.
+            if (kind == OutputKind.DynamicLibrary && toolChain.Sdk is not XcodeSdk)
+                args.Add(Quote("-Wl,-soname," + output.FileName));
             args.AddRange(new[] { "-o", Quote(output) });
             return args;
         }
