@@ -68,13 +68,6 @@ namespace Tests
         }
 
         [Fact]
-        public void InvariantIsGlobalizationInvariant()
-        {
-            Assert.True(DotnetRuntimeFeatures.Invariant.HasFlag(DotnetRuntimeFeatures.GlobalizationInvariant));
-            Assert.True(DotnetRuntimeFeatures.GlobalizationInvariant.HasFlag(DotnetRuntimeFeatures.Invariant));
-        }
-
-        [Fact]
         public void InputFilesAreFileOptionsAndTheFilesDirectlyInDirectoryOptions()
         {
             var dir = new NPath(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));

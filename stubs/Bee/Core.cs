@@ -37,16 +37,15 @@ namespace Bee.Core
         public string CommandLine => Arguments.Count == 0 ? Command : Command + " " + string.Join(" ", Arguments);
     }
 
-    public enum BackendActionKind { Shell, WriteFile, Copy, Alias }
+    public enum BackendActionKind { Shell, Copy }
 
-    /// <summary>One recorded action: what it runs (or writes, or copies) and the files it touches.</summary>
+    /// <summary>One recorded action: what it runs (or copies) and the files it touches.</summary>
     public class BackendAction
     {
         public BackendActionKind Kind;
         public string Name;
         public string DisplayName;
         public ShellCommandArgs Shell;
-        public string Contents;
         public List<NPath> Inputs = new List<NPath>();
         public List<NPath> Outputs = new List<NPath>();
         public List<NPath> OutputDirectories = new List<NPath>();
@@ -74,11 +73,6 @@ namespace Bee.Core
                 Kind = BackendActionKind.Shell, Name = args.Name, DisplayName = args.DisplayName ?? args.Name, Shell = args,
                 Inputs = args.Inputs.ToList(), Outputs = args.Outputs.ToList(), OutputDirectories = args.OutputDirectories.ToList()
             });
-        }
-
-        public void AddWriteTextAction(NPath file, string contents, string actionName = "WriteText")
-        {
-            Actions.Add(new BackendAction { Kind = BackendActionKind.WriteFile, Name = actionName, DisplayName = $"Writing {file}", Contents = contents, Outputs = { file } });
         }
 
         public void AddCopyAction(NPath from, NPath to)

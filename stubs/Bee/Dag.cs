@@ -56,10 +56,6 @@ namespace Bee.Core
                             node.Inputs.Add(rsp);
                         }
                         break;
-                    case BackendActionKind.WriteFile:
-                        node.Type = ActionType.WriteFile;
-                        node.Action = action.Contents;
-                        break;
                     case BackendActionKind.Copy:
                         node.Type = ActionType.CopyFiles;
                         break;
