@@ -75,7 +75,7 @@ namespace Tests
         [Theory]
         [InlineData(ProfilerMode.TraceEvents)]
         [InlineData(ProfilerMode.None)]
-        public void ProfilerWritesTraceOnlyWhenAsked(ProfilerMode mode)
+        public async Task ProfilerWritesTraceOnlyWhenAsked(ProfilerMode mode)
         {
             var request = Request(new InProcessProgram(args =>
             {
@@ -86,7 +86,7 @@ namespace Tests
             }));
             request.ProfilerMode = mode;
 
-            var trace = Build(request).ProfileOutputWritingTask.Result;
+            var trace = await Build(request).ProfileOutputWritingTask;
             Assert.Equal(mode == ProfilerMode.TraceEvents, File.Exists(Path.Combine(State, "beedriver.traceevents")));
             if (trace != null)
                 Assert.Contains("InsideBuildProgram", File.ReadAllText(trace));
@@ -98,7 +98,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DataGoesToTheBuildProgramAndBack()
+        public async Task DataGoesToTheBuildProgramAndBack()
         {
             var request = Request(new InProcessProgram(args =>
             {
@@ -110,7 +110,7 @@ namespace Tests
             request.DataForBuildProgram.Add(() => new Payload { Value = 41 });
 
             var build = BeeDriver.BuildAsync(request);
-            Assert.Equal(42, build.TaskObject.Result.DataFromBuildProgram.Get<Payload>().Value);
+            Assert.Equal(42, (await build.TaskObject).DataFromBuildProgram.Get<Payload>().Value);
             Assert.Equal("Finished", build.Status.Description);
         }
 
