@@ -10,15 +10,11 @@ namespace Tests
     public class AnalyticsTests
     {
         [Fact]
-        public void DataTableNamesItsTableAndVersion()
+        public void DataTableNamesItsTableVersionAndRequiredField()
         {
             var table = typeof(Il2CppDataTable).GetCustomAttribute<AnalyticsTableAttribute>();
             Assert.Equal(("il2cppData", 1), (table.TableName, table.Version));
-        }
 
-        [Fact]
-        public void OnlyTheBuildEventIdIsRequiredAndCarriesTheUuid()
-        {
             var required = typeof(Il2CppDataTable).GetProperties().Where(p => p.IsDefined(typeof(AnalyticsRequiredFieldAttribute))).ToArray();
             Assert.Equal(new[] { "build_event_id" }, required.Select(p => p.Name));
             Assert.Equal(Guid.Parse("0693da38-c711-44c0-af71-1d408cb325cb"), required[0].GetCustomAttribute<AnalyticsUuidAttribute>().Uuid);

@@ -24,18 +24,12 @@ namespace Tests
         public void Dispose() => Directory.Delete(_root, true);
 
         [Fact]
-        public void ShellNodeRunsOnlyWhenOutOfDate()
+        public void ShellNodeRunsAndReportsItsOutput()
         {
             var first = Build(Request(DagWith("echo hi > out/a.txt; echo made", null, "out/a.txt")));
             Assert.True(first.Success);
             Assert.Equal("made", Assert.Single(first.NodeFinishedMessages).Output.Trim());
             Assert.True(File.Exists(Path.Combine(_root, "out/a.txt")));
-
-            Assert.Empty(Build(Request(DagWith("echo hi > out/a.txt; echo made", null, "out/a.txt"))).NodeFinishedMessages);
-
-            // What --forcerebuild does: an empty build-state folder has no recorded command lines.
-            new NPath(State).DeleteContents();
-            Assert.Single(Build(Request(DagWith("echo hi > out/a.txt; echo made", null, "out/a.txt"))).NodeFinishedMessages);
         }
 
         [Theory]

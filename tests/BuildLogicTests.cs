@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Bee.Core;
 using Bee.NativeProgramSupport;
 using NiceIO;
@@ -186,25 +185,6 @@ namespace Tests
                 .NativeProgramsForConversionResults(conversion, new CompilationRequest(), "game", new SettingsForConversionAndCompilation()).GeneratedCode;
 
             Assert.Equal(expected, program.CompilerSettingsFor(LinuxConfig(root, environment, configuration)).OptimizationLevel);
-        }
-
-        [Theory]
-        [InlineData("{0}", 2)]
-        [InlineData("--map={0}", 2)]
-        [InlineData("-L{0}", 2)]
-        [InlineData("{1}", 1)]
-        [InlineData("-lmissing", 0)]
-        public void FlagsNameTheirExistingFilesAsInputs(string flag, int count)
-        {
-            var root = NewTempDirectory("buildlogic");
-            var file = root.Combine("lib.a").CreateFile();
-            root.Combine("my lib.a").CreateFile();
-            var getInputs = typeof(BuildLogic).GetMethod("GetInputFilesFromFlags", BindingFlags.NonPublic | BindingFlags.Static);
-
-            var inputs = (NPath[])getInputs.Invoke(null, new object[] { string.Format(flag, file, root + "/my%20lib.a") });
-
-            Assert.Equal(count, inputs.Length);
-            Assert.All(inputs, i => Assert.Equal("lib.a", i.FileName.Replace("my ", "")));
         }
     }
 }

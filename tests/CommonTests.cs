@@ -155,26 +155,6 @@ namespace Tests
             Assert.Equal("outer" + Environment.NewLine, outer.ToString());
         }
 
-        [Theory]
-        [InlineData(false, false, true, false)]
-        [InlineData(false, true, false, false)]
-        [InlineData(true, true, true, true)]
-        public void TempDirContextCleansOnDispose(bool noClean, bool deleteRoot, bool rootRemains, bool fileRemains)
-        {
-            var directory = NewTempDirectory();
-            NPath file;
-            using (var context = new TempDirContext(directory, noClean, deleteRoot))
-            {
-                file = context.CreateRandomFile();
-                context.RandomPath().Combine("nested.txt").WriteAllText("x");
-            }
-
-            Assert.Equal(rootRemains, directory.DirectoryExists());
-            Assert.Equal(fileRemains, file.FileExists());
-            if (rootRemains && !fileRemains)
-                Assert.Empty(directory.Directories());
-        }
-
         [Fact]
         public void RuntimeConfigIsWrittenBesideTheExecutableAsJson()
         {

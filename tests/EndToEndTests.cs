@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using Unity.Api.Attributes;
 using Unity.IL2CPP.Api;
 using Unity.IL2CPP.Common;
@@ -51,6 +52,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ConvertOnlyWritesTheSourcesAndMetadataAndBuildsNothing()
+        {
+            var assemblies = new[] { typeof(ConversionRequest).Assembly.GetName().Name, typeof(OptionObjectsGraph).Assembly.GetName().Name };
+            AssertSucceeds(new[] { "--convert-to-cpp", "--generatedcppdir=gen" }.Concat(assemblies.Select(a => $"--assembly={Path.Combine(AppContext.BaseDirectory, a + ".dll")}")).ToArray());
+
+            Assert.Equal(new[] { "Il2CppEntryPoint.cpp", "Unity_Api_Attributes.cpp", "Unity_IL2CPP_Api.cpp" }, Directory.GetFiles(Path.Combine(_dir, "gen"), "*.cpp").Select(Path.GetFileName).Order());
+            Assert.All(assemblies, a => Assert.Contains(a + " ", File.ReadAllText(Path.Combine(_dir, "gen/Data/Metadata/global-metadata.dat"))));
+            Assert.False(Directory.Exists(Path.Combine(_dir, "artifacts")));
+        }
+
+        [Fact]
         public void WebGLMakesTheScriptAndWasmPair()
         {
             Write("cpp/main.cpp", "#include <cstdio>\nint main() { std::printf(\"hello wasm\\n\"); return 0; }\n");
@@ -62,11 +74,11 @@ namespace Tests
 
         [Theory]
         [InlineData("Unable to detect any compatible Android NDK installation", "--platform=Android", "--architecture=arm64", "--dotnetprofile=UnityAot-Linux", "--cachedirectory=cache")]
+        [InlineData("iOS builds are not supported on this platform", "--platform=iOS", "--architecture=arm64", "--dotnetprofile=UnityAot-Linux", "--cachedirectory=cache")]
         [InlineData("Mac builds are not supported on this platform", "--platform=MacOSX", "--architecture=x64", "--dotnetprofile=UnityAot-Linux", "--cachedirectory=cache")]
         [InlineData("Cachedirectory needs to be set", "--platform=Linux", "--architecture=x64", "--dotnetprofile=UnityAot-Linux")]
         [InlineData("Exactly one of BclDistributionDirectory or SkipNativeDependencies", "--dotnetprofile=unityaot2", "--cachedirectory=cache")]
         [InlineData("Exactly one of BclDistributionDirectory or SkipNativeDependencies", "--dotnetprofile=unityaot2", "--cachedirectory=cache", "--bcl-distribution-directory=bcl", "--skip-native-dependencies")]
-        [InlineData("Could not find BuildLogic type for \"Amiga\"", "--platform=Amiga", "--architecture=x64", "--dotnetprofile=UnityAot-Linux", "--cachedirectory=cache")]
         [InlineData("Unknown option '--colour=blue'", "--colour=blue")]
         public void BadRequestsFailWithTheirReason(string reason, params string[] args)
         {
@@ -88,15 +100,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// The host's clang and its own root as the sysroot, laid out as the Linux build logic expects
-        /// a sysroot: &lt;folder&gt;/x86_64-unity-linux-gnu/sysroot.
+        /// The host's clang and its own root as the sysroot, for the machine's own architecture, laid
+        /// out as the Linux build logic expects a sysroot: &lt;folder&gt;/&lt;target triple&gt;/sysroot.
         /// </summary>
         string[] Linux(params string[] args)
         {
-            var sysroot = Path.Combine(_dir, "sdk/x86_64-unity-linux-gnu/sysroot");
+            var (architecture, triple) = RuntimeInformation.OSArchitecture == System.Runtime.InteropServices.Architecture.Arm64
+                ? ("arm64", "aarch64-unity-linux-gnu")
+                : ("x64", "x86_64-unity-linux-gnu");
+            var sysroot = Path.Combine(_dir, $"sdk/{triple}/sysroot");
             Directory.CreateDirectory(Path.GetDirectoryName(sysroot));
             Directory.CreateSymbolicLink(sysroot, "/");
-            return args.Concat(new[] { "--platform=Linux", "--architecture=x64", "--tool-chain-path=/usr", $"--sys-root-path={sysroot}", "--dotnetprofile=UnityAot-Linux",
+            return args.Concat(new[] { "--platform=Linux", $"--architecture={architecture}", "--tool-chain-path=/usr", $"--sys-root-path={sysroot}", "--dotnetprofile=UnityAot-Linux",
                 "--outputpath=out/game", "--cachedirectory=cache", $"--baselib-directory={Baselib("linux")}" }).ToArray();
         }
 

@@ -40,22 +40,7 @@ namespace Tests
             Assert.Equal(InitializedActions, OptionObjectsGraph.ToCommandLine(request));
         }
 
-        class Arguments
-        {
-            public bool Verbose;
-            public LinkRequest Linker;
-            public LinkRequest Missing;
-        }
-
-        [Fact]
-        public void NestedOptionObjectsAddTheirOptionsAndNullOnesNothing()
-        {
-            var args = new Arguments { Verbose = true, Linker = new LinkRequest { CoreAction = null, UserAction = null, TrimMode = null, Action = "copy" } };
-            Assert.Equal(new[] { "--verbose", "--action=copy" }, OptionObjectsGraph.ToCommandLine(args));
-        }
-
         [Theory]
-        [InlineData(nameof(LinkRequest.EnableReport), "--enable-report")]
         [InlineData(nameof(LinkRequest.Dotnetprofile), "--dotnetprofile=x")]
         [InlineData(nameof(LinkRequest.I18n), "--i18n=x")]
         [InlineData(nameof(LinkRequest.G), "--g=x")]

@@ -14,7 +14,11 @@ namespace Tests
         const string EmptyMethod = "T System.Array::Empty()";
         const string MaxMethod = "System.Int32 System.Math::Max(System.Int32,System.Int32)";
 
-        const string MathHeader = @"#pragma once
+        // Plain comments, closed on their opening line or on a later one, come before mappings.
+        const string MathHeader = @"/* Copyright */
+#pragma once
+/* Math mappings,
+   kept in order */
 
 /* METHOD MAPPING
 Method: System.Int32 System.Math::Abs(System.Int32)

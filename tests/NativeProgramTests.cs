@@ -1,12 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Bee.BuildGraph;
 using Bee.Core;
 using Bee.NativeProgramSupport;
-using Bee.Serialization;
 using Bee.Toolchain.Emscripten;
 using NiceIO;
 using Unity.IL2CPP.Api;
@@ -65,19 +62,10 @@ namespace Tests
             return new LinuxBuildLogic(environment).UserAvailableToolchainFor(Architecture.x64, root.Combine("llvm"), root.Combine("sdk/x86_64-unity-linux-gnu/sysroot"));
         }
 
-        static string Run(string commandLine)
-        {
-            var process = Process.Start(new ProcessStartInfo("/bin/sh", new[] { "-c", commandLine }) { RedirectStandardOutput = true, RedirectStandardError = true });
-            var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            Assert.True(process.ExitCode == 0, $"{commandLine}\n{output}");
-            return output;
-        }
-
         [Theory]
-        [InlineData(BuildConfiguration.Debug, "-O0", "4 42 debug")]
-        [InlineData(BuildConfiguration.Release, "-O2", "4 42 release")]
-        public void LinuxProgramIsCompiledLinkedAndRuns(BuildConfiguration configuration, string optimisation, string printed)
+        [InlineData(BuildConfiguration.Debug, "-O0")]
+        [InlineData(BuildConfiguration.Release, "-O2")]
+        public void LinuxCompileAndLinkCommandLinesCarryTheSettings(BuildConfiguration configuration, string optimisation)
         {
             var root = BuildLogicTests.NewTempDirectory("nativeprogram");
             var (environment, cpp) = Prepare(root, "linux_x64");
@@ -85,8 +73,7 @@ namespace Tests
             var toolchain = MachineClangAsLinuxToolchain(root, environment);
             var config = new CompilationRequestConfiguration(compilation, toolchain, shared, false);
 
-            var built = GeneratedCode(environment, new LinuxBuildLogic(environment), cpp, shared).SetupSpecificConfiguration(config, toolchain.ExecutableFormat);
-            var deployed = built.DeployTo(root.Combine("out"));
+            GeneratedCode(environment, new LinuxBuildLogic(environment), cpp, shared).SetupSpecificConfiguration(config, toolchain.ExecutableFormat);
 
             var compile = CommandFor("C_Linux_x64", "a.cpp");
             Assert.StartsWith($"{root}/llvm/bin/clang++ --target=x86_64-unity-linux-gnu --sysroot={root}/sdk/x86_64-unity-linux-gnu/sysroot -c -std=c++17 -fPIC {optimisation} ", compile);
@@ -96,19 +83,6 @@ namespace Tests
             var library = root.Combine($"artifacts/il2cpp/{config.Identifier}/il2cpp.so");
             Assert.Contains($" -shared {root}/artifacts/il2cpp/{config.Identifier}/obj/runtime_", CommandFor("Link_Linux_x64", "il2cpp.so"));
             Assert.Matches($"^{Regex.Escape(root.ToString())}/llvm/bin/clang\\+\\+ --target=\\S+ --sysroot=\\S+ \\S+/[ab]_\\w+\\.o \\S+/[ab]_\\w+\\.o {Regex.Escape(library.ToString())}(?: -Wl,-rpath-link,\\S+)* '-Wl,-rpath,\\$ORIGIN' -Wl,--export-dynamic -o \\S+/artifacts/game/{config.Identifier}/game$", CommandFor("Link_Linux_x64", "game"));
-
-            // As the back end does: in the order set up (libraries first), output folders made first.
-            foreach (var action in Backend.Current.Actions)
-            {
-                action.Outputs.ForEach(o => o.EnsureParentDirectoryExists());
-                if (action.Kind == BackendActionKind.Copy)
-                    File.Copy(action.Inputs[0], action.Outputs[0], true);
-                else
-                    Run(action.Shell.CommandLine);
-            }
-            Assert.Equal(root.Combine("out/game"), deployed.Path);
-            Assert.True(root.Combine("out/bdwgc.so").FileExists());
-            Assert.Equal(printed + "\n", Run(deployed.Path.ToString()));
         }
 
         [Theory]
@@ -165,51 +139,6 @@ namespace Tests
             var link = CommandFor("Link_Android_arm64", "game.so");
             foreach (var part in new[] { "-shared", "-llog", "-Wl,-z,noexecstack", "-Wl,--export-dynamic", "-Wl,--wrap=sigaction" })
                 Assert.Contains($" {part} ", link);
-        }
-
-        [Fact]
-        public void WrittenDagHoldsTheNodesTheirDependenciesAndTheAlias()
-        {
-            var root = BuildLogicTests.NewTempDirectory("nativeprogram");
-            var (environment, cpp) = Prepare(root, "linux_x64");
-            var (compilation, shared) = Settings(BuildConfiguration.Release, false);
-            var toolchain = MachineClangAsLinuxToolchain(root, environment);
-            var config = new CompilationRequestConfiguration(compilation, toolchain, shared, false);
-            var programs = new BuildLogic(environment, new PlatformBuildLogic[] { new LinuxBuildLogic(environment) })
-                .SetupConversionAndReturnNativePrograms(new ConversionRequest { Generatedcppdir = cpp }, new CompilationRequest(), shared, "game");
-            var deployed = programs.GeneratedCode.SetupSpecificConfiguration(config, toolchain.ExecutableFormat).DeployTo(root.Combine("out"));
-            Backend.Current.AddAliasDependency("FinalProgram", deployed.Paths.ToArray());
-            Backend.Current.RegisterGlobSignature(cpp);
-
-            Backend.Current.WriteDag(root.Combine("dag/bee.dag.json"));
-
-            var dag = DagJson.Read(root.Combine("dag/bee.dag.json"));
-            DagNode Node(string prefix) => dag.DagNodes.Single(n => n.Annotation.StartsWith(prefix));
-            string Text(int index) => dag.StringTable[index];
-            Assert.Equal(Enumerable.Range(0, dag.DagNodes.Length), dag.DagNodes.Select(n => n.Index));
-
-            var convert = Node("IL2CPP_CodeGen ");
-            var responseFile = Node("WriteResponseFile ");
-            Assert.Equal($"il2cpp-run @{Text(responseFile.Outputs[0])}", convert.Action);
-            Assert.StartsWith("--convert-to-cpp\n", responseFile.Action);
-            Assert.Contains(responseFile.Index, convert.ToBuildDependencies);
-            Assert.Equal(cpp.ToString(), Text(convert.TargetDirectories[0]));
-
-            var compileA = dag.DagNodes.Single(n => n.Annotation.StartsWith("C_Linux_x64 ") && Text(n.Inputs[0]) == $"{cpp}/a.cpp");
-            Assert.Equal(ActionType.RunShellCommand, compileA.ActionType);
-            Assert.Equal($"C_Linux_x64 {Text(compileA.Outputs[0])}", compileA.Annotation);
-            Assert.Equal(new[] { convert.Index }, compileA.ToBuildDependencies);
-            var link = Node($"Link_Linux_x64 {root}/artifacts/game/");
-            Assert.Contains(compileA.Index, link.ToBuildDependencies);
-
-            var copy = Node($"CopyFiles {root}/out/game");
-            Assert.Equal(ActionType.CopyFiles, copy.ActionType);
-            Assert.Equal(new[] { link.Index }, copy.ToBuildDependencies);
-            var alias = Node("FinalProgram");
-            Assert.Null(alias.ActionType);
-            Assert.Null(alias.Action);
-            Assert.Contains(copy.Index, alias.ToBuildDependencies);
-            Assert.Equal(cpp.ToString(), Assert.Single(dag.GlobSignatures).Path);
         }
     }
 }

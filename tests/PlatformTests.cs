@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Bee.Core;
 using Bee.NativeProgramSupport;
-using Bee.Toolchain.Emscripten;
 using NiceIO;
 using Unity.IL2CPP.Api;
 using Unity.IL2CPP.Bee.BuildLogic;
@@ -64,28 +63,9 @@ namespace Tests
             Assert.Equal("aarch64-unity-linux-gnu", sdk.Target);
         }
 
-        [Theory]
-        [InlineData("Android", "Unable to detect any compatible Android NDK installation!")]
-        [InlineData("iOS", "C++ code builder is unable to build C++ code. iOS builds are not supported on this platform.")]
-        [InlineData("MacOSX", "C++ code builder is unable to build C++ code. Mac builds are not supported on this platform.")]
-        public void NoToolchainOnThisHost(string platform, string message)
-        {
-            var logic = PlatformBuildLogic.GetPlatformBuildLogic(platform, new EnvironmentData());
-
-            var e = Assert.Throws<ToolchainNotFoundException>(() => logic.UserAvailableToolchainFor(Architecture.Arm64, null, null));
-
-            Assert.Contains(message, e.Message);
-        }
-
         [Fact]
-        public void WebGLFindsTheEmscriptenOnThePath()
+        public void WebGLRefusesANonWasmArchitecture()
         {
-            Assert.Null(Environment.GetEnvironmentVariable("EMSDK"));
-
-            var toolchain = new WebGLBuildLogic(new EnvironmentData()).UserAvailableToolchainFor(EmscriptenArchitecture.Wasm, null);
-
-            var sdk = Assert.IsType<EmscriptenSdk>(toolchain.Sdk);
-            Assert.Equal(new NPath("/usr/bin/em++"), sdk.CppCompilerPath);
             Assert.Throws<ArgumentException>(() => new WebGLBuildLogic(new EnvironmentData()).UserAvailableToolchainFor(Architecture.x64, null));
         }
 

@@ -13,7 +13,9 @@ namespace Bee.BeeDriver
 
         public string Description { get; }
 
-        /// <summary>Between 0 and 1, or null when unknown.</summary>
+        /// <summary>
+        /// Between 0 and 1, or null when unknown.
+        /// </summary>
         public float? Progress { get; }
     }
 

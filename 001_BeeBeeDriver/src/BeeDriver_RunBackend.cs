@@ -15,7 +15,9 @@ namespace Bee.BeeDriver
         RanOutOfDag
     }
 
-    /// <summary>One node the back end ran, successful or not.</summary>
+    /// <summary>
+    /// One node the back end ran, successful or not.
+    /// </summary>
     public sealed class NodeFinishedMessage
     {
         public FinishedNode Node { get; internal set; }
@@ -26,9 +28,10 @@ namespace Bee.BeeDriver
         public sealed class FinishedNode
         {
             public string Annotation { get; internal set; }
-            public string DisplayName { get; internal set; }
 
-            /// <summary>The response file the command line names, relative to the project root; null when none.</summary>
+            /// <summary>
+            /// The response file the command line names, relative to the project root; null when none.
+            /// </summary>
             public string RspFile { get; internal set; }
         }
     }
@@ -73,7 +76,7 @@ namespace Bee.BeeDriver
 
                 var message = new NodeFinishedMessage
                 {
-                    Node = new NodeFinishedMessage.FinishedNode { Annotation = line.Annotation, DisplayName = line.DisplayName, RspFile = line.RspFile },
+                    Node = new NodeFinishedMessage.FinishedNode { Annotation = line.Annotation, RspFile = line.RspFile },
                     ExitCode = line.ExitCode,
                     Output = line.Output,
                     CmdLine = line.CmdLine

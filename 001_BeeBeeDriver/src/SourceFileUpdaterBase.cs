@@ -18,7 +18,9 @@ namespace Bee.BeeDriver
             public Update[] ProducedUpdates { get; set; } = new Update[0];
         }
 
-        /// <summary>New contents for one source file.</summary>
+        /// <summary>
+        /// New contents for one source file.
+        /// </summary>
         public sealed class Update
         {
             public string File { get; set; }

@@ -47,7 +47,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             debugger.IncludeDirectories.Add(MonoDirectory);
             debugger.IncludeDirectories.Add(MonoSourcesDirectory);
 
-            // The agent is compiled against the IL2CPP runtime instead of the Mono runtime, with
+            // The agent is compiled against libil2cpp instead of the Mono runtime, with
             // the same collector and the same extra defines as libil2cpp.
             debugger.Defines.Add("RUNTIME_IL2CPP", "IL2CPP_MONO_DEBUGGER=1", "HAVE_BDWGC_GC", "HAVE_CONFIG_H");
             if (additionalDefines != null)

@@ -226,6 +226,10 @@ public class MappingReader
 
         if (!trimmedLine.Contains(FormatConstants.BeginHeaderToken))
         {
+            // A plain comment closed on its opening line holds no mapping.
+            if (trimmedLine.Substring(2).Contains(FormatConstants.EndHeaderToken))
+                return false;
+
             bool foundMappingLine = false;
 
             while (!reader.EndOfStream)
@@ -243,8 +247,9 @@ public class MappingReader
                     break;
                 }
 
-                // A plain comment block ends here, so later text is not mistaken for a mapping.
-                if (currentLine.StartsWith(FormatConstants.EndHeaderToken))
+                // A plain comment block ends on the first line that holds its end token, so later
+                // text is not mistaken for a mapping.
+                if (currentLine.Contains(FormatConstants.EndHeaderToken))
                     break;
             }
 

@@ -33,7 +33,7 @@ namespace Unity.IL2CPP.Api
 
     /// <summary>
     /// Verbatim streams the build program and echoes only failed nodes; Structured passes
-    /// everything through and echoes the output of the IL2CPP nodes.
+    /// everything through and echoes the output of the nodes whose annotation starts with IL2CPP.
     /// </summary>
     public enum CompileStdoutMode
     {

@@ -10,7 +10,6 @@ namespace Bee.BinLog
     public class BinLogMessage
     {
         public string Annotation;
-        public string DisplayName;
         public int ExitCode;
         public string Output;
         public string CmdLine;

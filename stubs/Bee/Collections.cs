@@ -65,7 +65,6 @@ namespace Bee.NativeProgramSupport
     {
         readonly List<(Func<TConfig, bool> Condition, TValue Value, TKey[] Keys)> m_Entries = new List<(Func<TConfig, bool>, TValue, TKey[])>();
 
-        public void Add(TValue value, params TKey[] keys) => m_Entries.Add((_ => true, value, keys));
         public void Add(Func<TConfig, bool> condition, TValue value, params TKey[] keys) => m_Entries.Add((condition, value, keys));
 
         public Dictionary<TKey, TValue> For(TConfig config)

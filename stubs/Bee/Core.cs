@@ -174,8 +174,7 @@ namespace Bee.Core
             RelativeDeployPath = relativeDeployPath ?? path.FileName;
         }
 
-        public static implicit operator DeployableFile(string path) => path == null ? null : new DeployableFile(path);
-        public static implicit operator DeployableFile(NPath path) => path == null ? null : new DeployableFile(path);
+        public static implicit operator DeployableFile(string path) => path == null ? null : new DeployableFile(new NPath(path));
 
         public IEnumerable<NPath> Paths => new[] { Path };
 

@@ -19,11 +19,11 @@ namespace Bee.NativeProgramSupport
 
     public enum OptimizationLevel { Disabled, O1, O2, O3, FromSpeed, FromSize }
 
-    public enum StdLib { Automatic, libcpp, libstdcpp }
+    public enum StdLib { Automatic }
 
-    public enum CppLanguageVersion { Cpp11, Cpp14, Cpp17, Cpp20 }
+    public enum CppLanguageVersion { Cpp17 }
 
-    public enum WarningPolicy { Silent, AsWarning, AsError }
+    public enum WarningPolicy { Silent, AsError }
 
     public record WarningAndPolicy(string Warning, WarningPolicy Policy);
 
@@ -35,13 +35,11 @@ namespace Bee.NativeProgramSupport
         {
             CodeGen = codeGen;
             ToolChain = toolChain;
-            Lump = lump;
         }
 
         public CodeGen CodeGen { get; private set; }
         public CodeGen Config => CodeGen;
         public ToolChain ToolChain { get; }
-        public bool Lump { get; }
         public Platform Platform => ToolChain.Platform;
         public string PlatformName => ToolChain.LegacyPlatformIdentifier;
         public virtual string Identifier => $"{ToolChain.LegacyPlatformIdentifier}_{CodeGen.ToString().ToLowerInvariant()}";
@@ -113,8 +111,7 @@ namespace Bee.NativeProgramSupport
     /// <summary>A prebuilt DLL and its program database, deployed beside the program.</summary>
     public class MsvcDynamicLibrary : PrecompiledLibrary
     {
-        public MsvcDynamicLibrary(NPath dll, NPath pdb) : base(dll) { Pdb = pdb; }
-        public NPath Pdb { get; }
+        public MsvcDynamicLibrary(NPath dll, NPath pdb) : base(dll) { }
     }
 
     /// <summary>A JavaScript file the Emscripten linker takes with --js-library.</summary>
@@ -172,8 +169,6 @@ namespace Bee.NativeProgramSupport
 
     public class AppPackageFormat
     {
-        public AppPackageFormat(string extension) { Extension = extension; }
-        public string Extension { get; }
     }
 
     public abstract class AppPackageConfiguration { }
@@ -183,23 +178,14 @@ namespace Bee.NativeProgramSupport
         public NativeAppPackageConfiguration(NativeProgramConfiguration config, AppPackageFormat format)
         {
             NativeProgramConfiguration = config;
-            Format = format;
         }
 
         public NativeProgramConfiguration NativeProgramConfiguration { get; }
-        public AppPackageFormat Format { get; }
     }
 
     public class AppPackageConfigurationWithSpecificArchitecture
     {
-        public AppPackageConfigurationWithSpecificArchitecture(AppPackageConfiguration config, Architecture architecture)
-        {
-            AppPackageConfiguration = config;
-            Architecture = architecture;
-        }
-
         public AppPackageConfiguration AppPackageConfiguration { get; }
-        public Architecture Architecture { get; }
     }
 
     public record AppManifestSettings;
@@ -210,9 +196,6 @@ namespace Bee.NativeProgramSupport
         readonly List<(Func<AppPackageConfigurationWithSpecificArchitecture, bool> Condition, Func<AppManifestSettings, AppManifestSettings> Change)> m_Entries = new();
 
         public void Add(Func<AppPackageConfigurationWithSpecificArchitecture, bool> condition, Func<AppManifestSettings, AppManifestSettings> change) => m_Entries.Add((condition, change));
-
-        public AppManifestSettings For(AppPackageConfigurationWithSpecificArchitecture config, AppManifestSettings settings) =>
-            m_Entries.Where(e => e.Condition(config)).Aggregate(settings, (s, e) => e.Change(s));
     }
 
     public class AppPackage

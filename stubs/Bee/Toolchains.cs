@@ -11,6 +11,7 @@ using Bee.Core;
 using Bee.NativeProgramSupport;
 using Bee.Toolchain.GNU;
 using Bee.Toolchain.LLVM;
+using Bee.Toolchain.Xcode;
 using Bee.Tools;
 using NiceIO;
 
@@ -141,7 +142,7 @@ namespace Bee.Toolchain.GNU
 
 namespace Bee.Toolchain.LLVM
 {
-    public enum Sanitizer { Address, Undefined, Memory, Thread }
+    public enum Sanitizer { Address, Undefined, Memory }
 
     public record ClangCompilerSettings : GccLikeCompilerSettings
     {
@@ -160,10 +161,8 @@ namespace Bee.Toolchain.Linux
     {
         public LinuxClangSdk(Architecture arch, NPath toolchain, Version osVersion, Version clangVersion) : base(arch, toolchain, clangVersion)
         {
-            OsVersion = osVersion;
         }
 
-        public Version OsVersion { get; }
         public override Platform Platform => new LinuxPlatform();
         /// <summary>The clang target triple; the system default when null.</summary>
         public virtual string Target => null;
@@ -177,7 +176,6 @@ namespace Bee.Toolchain.Linux
         {
             m_Target = target;
             ToolSuffix = toolSuffix ?? "";
-            SdkDirectory = sdkDirectory;
             m_BinPath = binPath;
             m_SysRoot = sysRoot;
         }
@@ -187,7 +185,6 @@ namespace Bee.Toolchain.Linux
         readonly NPath m_SysRoot;
 
         public string ToolSuffix { get; }
-        public NPath SdkDirectory { get; }
         public override string Target => m_Target;
         public override NPath BinPath => m_BinPath;
         public override NPath SysRoot => m_SysRoot;
@@ -325,7 +322,7 @@ namespace Bee.Toolchain.Emscripten
 
 namespace Bee.Toolchain.Android
 {
-    public enum AndroidLinkTimeOptimization { None, Thin, Full }
+    public enum AndroidLinkTimeOptimization { None, Thin }
     public enum StripOptions { KeepAll, StripDebugSymbols, StripAll, Sections }
 
     /// <summary>An Android NDK folder. Its version comes from source.properties; it can build here when it has clang for this host.</summary>
@@ -333,10 +330,8 @@ namespace Bee.Toolchain.Android
     {
         public AndroidNdk(Architecture architecture, NPath path, Version version, bool downloadable = false) : base(architecture, path, version ?? ReadVersion(path))
         {
-            Downloadable = downloadable;
         }
 
-        public bool Downloadable { get; }
         public static AndroidNdkLocator Locator(Architecture architecture) => new AndroidNdkLocator(architecture);
 
         public override Platform Platform => new AndroidPlatform();
@@ -470,12 +465,10 @@ namespace Bee.Toolchain.Xcode
         {
             Path = path;
             Version = version;
-            Downloadable = downloadable;
         }
 
         public NPath Path { get; }
         public Version Version { get; }
-        public bool Downloadable { get; }
         public static XcodeInstallationLocator Locator { get; } = new XcodeInstallationLocator();
         public override bool Equals(object obj) => obj is XcodeInstallation other && other.Path == Path;
         public override int GetHashCode() => Path.GetHashCode();
@@ -525,13 +518,11 @@ namespace Bee.Toolchain.Xcode
             Path = path;
             PlatformIdentifier = platformIdentifier;
             Version = version;
-            Downloadable = downloadable;
         }
 
         public NPath Path { get; }
         public Identifier PlatformIdentifier { get; }
         public Version Version { get; }
-        public bool Downloadable { get; }
 
         public static Platform PlatformFor(Identifier identifier) => identifier == Identifier.MacOSX ? Platform.Mac : new IosPlatform();
         public static XcodePlatformSdkLocator LocatorFor(Identifier identifier) => new XcodePlatformSdkLocator(identifier);
@@ -584,11 +575,9 @@ namespace Bee.Toolchain.Xcode
     {
         protected XcodeSdk(XcodeInstallation xcode, XcodePlatformSdk platformSdk, Architecture architecture) : base(architecture, xcode.Path, xcode.Version)
         {
-            XcodeInstallation = xcode;
             PlatformSdk = platformSdk;
         }
 
-        public XcodeInstallation XcodeInstallation { get; }
         public XcodePlatformSdk PlatformSdk { get; }
         public override Platform Platform => XcodePlatformSdk.PlatformFor(PlatformSdk.PlatformIdentifier);
         public override NPath BinPath => Path.Combine("Contents/Developer/Toolchains/XcodeDefault.xctoolchain/usr/bin");
@@ -635,8 +624,6 @@ namespace Bee.Toolchain.Xcode
 
 namespace Bee.Toolchain.IOS
 {
-    using Bee.Toolchain.Xcode;
-
     public class IOSSdk : XcodeSdk
     {
         public IOSSdk(XcodeInstallation xcode, XcodePlatformSdk platformSdk, Architecture architecture) : base(xcode, platformSdk, architecture) { }
@@ -653,8 +640,6 @@ namespace Bee.Toolchain.IOS
 
 namespace Bee.Toolchain.MacOS
 {
-    using Bee.Toolchain.Xcode;
-
     public class MacSdk : XcodeSdk
     {
         public MacSdk(XcodeInstallation xcode, XcodePlatformSdk platformSdk, Architecture architecture) : base(xcode, platformSdk, architecture) { }
@@ -665,9 +650,7 @@ namespace Bee.Toolchain.MacOS
 
     public class MacToolchain : XcodeToolchain
     {
-        public MacToolchain(MacSdk sdk, string minOSVersion = null, StdLib stdlib = StdLib.Automatic) : base(sdk, minOSVersion) { StdLib = stdlib; }
-
-        public StdLib StdLib { get; }
+        public MacToolchain(MacSdk sdk, string minOSVersion = null, StdLib stdlib = StdLib.Automatic) : base(sdk, minOSVersion) { }
     }
 
     public static class MacSettingsExtensions
@@ -679,12 +662,12 @@ namespace Bee.Toolchain.MacOS
 
 namespace Bee.Toolchain.VisualStudio
 {
-    public enum DebugInformationFormat { None, OldStyle, ProgramDatabase }
+    public enum DebugInformationFormat { None }
     public enum ExceptionSettings { None, Cpp }
-    public enum IteratorDebugging { Disabled, Enabled }
-    public enum IncrementalLinkingMode { No, Yes }
+    public enum IteratorDebugging { Disabled }
+    public enum IncrementalLinkingMode { Yes }
     public enum SubSystemType { Console, Windows }
-    public enum LinkerDebugMode { Off, Full, FastLink }
+    public enum LinkerDebugMode { Off, Full }
 
     /// <summary>A Windows SDK with the build number its headers are for.</summary>
     public class VisualStudioSdk : Sdk

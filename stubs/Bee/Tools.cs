@@ -29,8 +29,6 @@ namespace Bee.Tools
                 Add(path.ToString());
         }
 
-        public ulong Value => m_Value;
-
         /// <summary>The hash as lowercase hex, cut to the given number of characters (1 to 16).</summary>
         public string GetStringValue(int length) => m_Value.ToString("x16").Substring(0, Math.Clamp(length, 1, 16));
     }

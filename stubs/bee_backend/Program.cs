@@ -148,7 +148,6 @@ namespace BeeBackend
                 _log.WriteLine(BinLogFile.ToLine(new BinLogMessage
                 {
                     Annotation = node.Annotation,
-                    DisplayName = node.DisplayName,
                     ExitCode = exitCode,
                     Output = text,
                     CmdLine = cmdLine,
