@@ -8,15 +8,9 @@ namespace Bee.BeeDriver
         public ActiveBuildStatus(string description, float? progress)
         {
             Description = description;
-            Progress = progress;
         }
 
         public string Description { get; }
-
-        /// <summary>
-        /// Between 0 and 1, or null when unknown.
-        /// </summary>
-        public float? Progress { get; }
     }
 
     /// <summary>

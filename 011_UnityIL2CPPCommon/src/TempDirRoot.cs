@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using NiceIO;
 
 namespace Unity.IL2CPP.Common;
@@ -15,26 +14,19 @@ public static class TempDir
 
     /// <summary>
     /// Cleaning up must not fail the work that used the folder: an entry still held open (by a
-    /// process that is exiting, or a scanner) is retried a few times and then left behind.
+    /// process that is exiting, or a scanner) is left behind.
     /// </summary>
     public static void ForgivingCleanDirectory(NPath directory, bool deleteRootDirectory)
     {
-        for (var attempt = 1; ; attempt++)
+        try
         {
-            try
-            {
-                if (deleteRootDirectory)
-                    directory.Delete();
-                else
-                    directory.DeleteContents();
-                return;
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-            {
-                if (attempt == 3)
-                    return;
-                Thread.Sleep(100 * attempt);
-            }
+            if (deleteRootDirectory)
+                directory.Delete();
+            else
+                directory.DeleteContents();
+        }
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+        {
         }
     }
 }

@@ -31,11 +31,8 @@ namespace Unity.Api.Attributes
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class HelpDetailsAttribute : Attribute
     {
-        public string Details { get; }
-
         public HelpDetailsAttribute(string details)
         {
-            Details = details;
         }
     }
 
@@ -45,11 +42,8 @@ namespace Unity.Api.Attributes
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class OptionAliasAttribute : Attribute
     {
-        public string Alias { get; }
-
         public OptionAliasAttribute(string alias)
         {
-            Alias = alias;
         }
     }
 
@@ -64,11 +58,8 @@ namespace Unity.Api.Attributes
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class AnalyticsAttribute : Attribute
     {
-        public string Description { get; }
-
         public AnalyticsAttribute(string description)
         {
-            Description = description;
         }
     }
 }

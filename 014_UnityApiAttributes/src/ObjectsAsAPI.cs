@@ -45,7 +45,7 @@ namespace Unity.Api.Attributes
                 var isPath = field.GetCustomAttribute<IsPathAttribute>();
                 if (isPath == null)
                     continue;
-                var values = value is string || value is NPath ? new[] { value } : ((IEnumerable)value).Cast<object>();
+                var values = value is string ? new[] { value } : ((IEnumerable)value).Cast<object>();
                 foreach (var item in values)
                     yield return (isPath.Kind, item.ToString().ToNPath());
             }

@@ -61,8 +61,7 @@ namespace Unity.Api.Attributes
         }
 
         static bool IsOptionObject(object value) =>
-            value != null && value.GetType().IsClass && !(value is string) && !(value is IEnumerable)
-            && value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Length > 0;
+            value != null && value.GetType().IsClass && !(value is string) && !(value is IEnumerable);
 
         static bool IsDefault(object value) => value switch
         {

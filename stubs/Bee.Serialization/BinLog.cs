@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Bee.Serialization;
 
 namespace Bee.BinLog
 {
@@ -21,11 +22,9 @@ namespace Bee.BinLog
 
     public static class BinLogFile
     {
-        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
-
-        public static string ToLine(BinLogMessage message) => JsonSerializer.Serialize(message, Options);
+        public static string ToLine(BinLogMessage message) => JsonSerializer.Serialize(message, ObjectsFromDisk.Options);
 
         public static BinLogMessage[] Read(string path) =>
-            File.Exists(path) ? File.ReadAllLines(path).Where(l => l.Length > 0).Select(l => JsonSerializer.Deserialize<BinLogMessage>(l, Options)).ToArray() : new BinLogMessage[0];
+            File.Exists(path) ? File.ReadAllLines(path).Where(l => l.Length > 0).Select(l => JsonSerializer.Deserialize<BinLogMessage>(l, ObjectsFromDisk.Options)).ToArray() : new BinLogMessage[0];
     }
 }

@@ -8,10 +8,8 @@ namespace Bee.Serialization
 {
     public static class DagJson
     {
-        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+        public static void Write(DagGeneralData data, string path) => File.WriteAllText(path, JsonSerializer.Serialize(data, ObjectsFromDisk.Options));
 
-        public static void Write(DagGeneralData data, string path) => File.WriteAllText(path, JsonSerializer.Serialize(data, Options));
-
-        public static DagGeneralData Read(string path) => JsonSerializer.Deserialize<DagGeneralData>(File.ReadAllText(path), Options);
+        public static DagGeneralData Read(string path) => JsonSerializer.Deserialize<DagGeneralData>(File.ReadAllText(path), ObjectsFromDisk.Options);
     }
 }

@@ -58,13 +58,13 @@ namespace Bee.NativeProgramSupport.Building
 
     public static class NativeProgramBuilder
     {
-        static readonly string[] CompilableExtensions = { "c", "cpp", "cc", "cxx", "m", "mm" };
+        static readonly string[] CompilableExtensions = { "c", "cpp", "m", "mm" };
 
         public static OutputKind KindFor(ToolChain toolChain, NativeProgramFormat format)
         {
             if (format.Extension == toolChain.StaticLibraryFormat.Extension)
                 return OutputKind.StaticLibrary;
-            if (format.Extension == toolChain.DynamicLibraryFormat.Extension && format.Extension != toolChain.ExecutableFormat.Extension)
+            if (format.Extension == toolChain.DynamicLibraryFormat.Extension)
                 return OutputKind.DynamicLibrary;
             return OutputKind.Executable;
         }
@@ -73,7 +73,7 @@ namespace Bee.NativeProgramSupport.Building
 
         static string ActionSuffix(NativeProgramConfiguration config) => $"{config.ToolChain.Platform.Name}_{config.ToolChain.Architecture.Name}";
 
-        public static SetupResult Setup(NativeProgram program, NativeProgramConfiguration config, OutputKind kind)
+        public static SetupResult Setup(NativeProgram program, NativeProgramConfiguration config, OutputKind kind, bool asDependency = false)
         {
             var key = (Backend.Current, config.Identifier, kind);
             if (program.SetUpConfigurations.TryGetValue(key, out var done))
@@ -92,7 +92,7 @@ namespace Bee.NativeProgramSupport.Building
                 {
                     case NativeProgramAsLibrary asLibrary:
                         var libraryConfig = asLibrary.ConfigurationCustomizationCallback?.Invoke(config) ?? config;
-                        var set = Setup(asLibrary.NativeProgram, libraryConfig, LibraryKindFor(asLibrary.BuildMode, toolChain));
+                        var set = Setup(asLibrary.NativeProgram, libraryConfig, LibraryKindFor(asLibrary.BuildMode, toolChain), true);
                         libraryDefines.AddRange(set.PublicDefines);
                         libraryIncludes.AddRange(set.PublicIncludeDirectories);
                         linkItems.AddRange(set.LinkItems);
@@ -131,8 +131,8 @@ namespace Bee.NativeProgramSupport.Building
             result.BundleObjects.InsertRange(0, result.ObjectFiles);
             var supportFiles = program.SupportFiles.For(config);
 
-            // A library with nothing to compile adds no binary; what it links is passed on.
-            if (kind == OutputKind.Objects || (result.ObjectFiles.Length == 0 && kind != OutputKind.Executable))
+            // A library dependency with nothing to compile adds no binary; what it links is passed on.
+            if (kind == OutputKind.Objects || (result.ObjectFiles.Length == 0 && asDependency && kind != OutputKind.Executable))
             {
                 result.LinkItems = result.ObjectFiles.Select(o => new LinkItem(ClangLikeCommandLine.Quote(o), o)).Concat(linkItems).ToList();
                 result.Deployables.AddRange(supportFiles);
@@ -152,7 +152,7 @@ namespace Bee.NativeProgramSupport.Building
                     Inputs = { members },
                     Outputs = { archive },
                 });
-                result.Built = new StaticLibraryBuilt { MainBinary = archive, SupportFiles = supportFiles.Concat(result.Deployables).ToArray() };
+                result.Built = new BuiltNativeProgram { MainBinary = archive, SupportFiles = supportFiles.Concat(result.Deployables).ToArray() };
                 result.LinkItems = new[] { new LinkItem(ClangLikeCommandLine.Quote(archive), archive) }.Concat(linkItems).ToList();
                 result.Deployables.AddRange(supportFiles);
             }
@@ -183,13 +183,13 @@ namespace Bee.NativeProgramSupport.Building
 
                 var deployables = supportFiles.Concat(result.Deployables).Concat(outputs.Skip(1).Select(o => new DeployableFile(o))).ToArray();
                 result.Built = kind == OutputKind.Executable
-                    ? new Executable { MainBinary = binary, SupportFiles = deployables }
+                    ? new BuiltNativeProgram { MainBinary = binary, SupportFiles = deployables }
                     : new DynamicLibrary { MainBinary = binary, SupportFiles = deployables };
                 // Whoever links this dynamic library loads it from its own folder and deploys it there;
                 // a GNU-style linker finds the dynamic libraries it needs in turn through -rpath-link.
                 result.LinkItems = new List<LinkItem> { new LinkItem(ClangLikeCommandLine.Quote(binary), binary) };
                 if (toolChain.Sdk is not XcodeSdk)
-                    result.LinkItems.AddRange(linkItems.Where(i => i.Argument.StartsWith("-Wl,-rpath-link,") || i.File != null && i.File.HasExtension(toolChain.DynamicLibraryFormat.Extension))
+                    result.LinkItems.AddRange(linkItems.Where(i => i.Argument.TrimStart('\'').StartsWith("-Wl,-rpath-link,") || i.File != null && i.File.HasExtension(toolChain.DynamicLibraryFormat.Extension))
                         .Select(i => i.File == null ? i : new LinkItem(ClangLikeCommandLine.Quote("-Wl,-rpath-link," + i.File.Parent), null)).Distinct());
                 result.Deployables = new List<IDeployable> { result.Built };
                 result.BundleObjects = new List<NPath>();
@@ -346,7 +346,7 @@ namespace Bee.NativeProgramSupport.Building
             if (settings.WarningsAsErrors)
                 args.Add("-Werror");
             foreach (var warning in settings.WarningPolicies)
-                args.Add(Quote(warning.Policy switch { WarningPolicy.Silent => "-Wno-", WarningPolicy.AsError => "-Werror=", _ => "-W" } + warning.Warning));
+                args.Add(Quote((warning.Policy == WarningPolicy.Silent ? "-Wno-" : "-Werror=") + warning.Warning));
             if (settings.SIMD is { } simd and not SIMD.None && (toolChain.Architecture.IsX64 || toolChain.Architecture.IsX86))
                 args.Add("-m" + simd.ToString().ToLowerInvariant().Replace('_', '.'));
 

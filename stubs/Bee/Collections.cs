@@ -49,12 +49,12 @@ namespace Bee.NativeProgramSupport
         /// <summary>Whether any entry holds for the configuration (For gives the default otherwise).</summary>
         public bool HasValueFor(TConfig config) => m_Entries.Any(e => e.Condition(config));
 
-        public TValue For(TConfig config, TValue defaultValue = default)
+        public TValue For(TConfig config)
         {
             for (var i = m_Entries.Count - 1; i >= 0; i--)
                 if (m_Entries[i].Condition(config))
                     return m_Entries[i].Value(config);
-            return defaultValue;
+            return default;
         }
 
         IEnumerator IEnumerable.GetEnumerator() => throw new NotSupportedException("Use For(config): the value depends on the configuration.");

@@ -64,7 +64,7 @@ namespace Bee.Core
         public Dictionary<string, List<NPath>> Aliases { get; } = new Dictionary<string, List<NPath>>();
         /// <summary>Files that must be built before the action producing the key runs.</summary>
         public Dictionary<NPath, List<NPath>> Dependencies { get; } = new Dictionary<NPath, List<NPath>>();
-        public List<(NPath Path, string Filter, bool Recurse)> GlobSignatures { get; } = new List<(NPath, string, bool)>();
+        public List<NPath> GlobSignatures { get; } = new List<NPath>();
 
         public void AddShellCommandAction(ShellCommandArgs args)
         {
@@ -96,7 +96,7 @@ namespace Bee.Core
         }
 
         /// <summary>A folder whose listing the back end watches: a change means the build program must run again.</summary>
-        public void RegisterGlobSignature(NPath path, string filter = "*", bool recurse = true) => GlobSignatures.Add((path, filter, recurse));
+        public void RegisterGlobSignature(NPath path) => GlobSignatures.Add(path);
     }
 
     /// <summary>Classes that stand for the members of an enum: two instances are equal when they are the same kind.</summary>

@@ -27,7 +27,7 @@ namespace Bee.Core
         /// command that asks for one, then one node per alias that runs nothing. A node depends on
         /// the nodes producing its inputs, or owning the output folder an input lies in.
         /// </summary>
-        public DagGeneralData WriteDag(NPath dagJsonFile)
+        public void WriteDag(NPath dagJsonFile)
         {
             var nodes = new List<PendingNode>();
             foreach (var action in Actions)
@@ -35,7 +35,7 @@ namespace Bee.Core
                 var node = new PendingNode
                 {
                     Annotation = $"{action.Name} {action.Outputs.Concat(action.OutputDirectories).FirstOrDefault()}".TrimEnd(),
-                    DisplayName = action.DisplayName ?? action.Name,
+                    DisplayName = action.DisplayName,
                     Inputs = action.Inputs.ToList(),
                     Outputs = action.Outputs.ToList(),
                     TargetDirectories = action.OutputDirectories.ToList(),
@@ -98,12 +98,11 @@ namespace Bee.Core
             var data = new DagGeneralData
             {
                 DagNodes = dagNodes,
-                GlobSignatures = GlobSignatures.Select(g => new GlobSignature { Path = g.Path.ToString(), Filter = g.Filter, Recurse = g.Recurse }).ToArray(),
+                GlobSignatures = GlobSignatures.Select(g => new GlobSignature { Path = g.ToString(), Filter = "*", Recurse = true }).ToArray(),
                 StringTable = strings.GetStringTable(),
             };
             dagJsonFile.EnsureParentDirectoryExists();
             DagJson.Write(data, dagJsonFile.ToString());
-            return data;
         }
     }
 }

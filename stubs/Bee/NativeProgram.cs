@@ -91,8 +91,6 @@ namespace Bee.NativeProgramSupport
 
         public StaticLinkerSettings StaticLinkerSettingsFor(NativeProgramConfiguration config) =>
             Customization.ApplyAll(StaticLinkerCustomizations, config.ToolChain.DefaultStaticLinkerSettings, config);
-
-        public override string ToString() => Name;
     }
 
     public interface ILibrary { }
@@ -108,7 +106,7 @@ namespace Bee.NativeProgramSupport
         public StaticLibrary(DeployableFile file) : base(file.Path) { }
     }
 
-    /// <summary>A prebuilt DLL and its program database, deployed beside the program.</summary>
+    /// <summary>A prebuilt DLL, deployed beside the program; the program database is not used here.</summary>
     public class MsvcDynamicLibrary : PrecompiledLibrary
     {
         public MsvcDynamicLibrary(NPath dll, NPath pdb) : base(dll) { }
@@ -161,11 +159,7 @@ namespace Bee.NativeProgramSupport
         IDeployable IDeployable.DeployTo(NPath targetDirectory) => DeployTo(targetDirectory);
     }
 
-    public record Executable : BuiltNativeProgram;
-
     public record DynamicLibrary : BuiltNativeProgram;
-
-    public record StaticLibraryBuilt : BuiltNativeProgram;
 
     public class AppPackageFormat
     {
@@ -193,9 +187,8 @@ namespace Bee.NativeProgramSupport
     /// <summary>Changes to a package's manifest, each for the package configurations its condition holds for.</summary>
     public class ManifestSettingsCustomizations
     {
-        readonly List<(Func<AppPackageConfigurationWithSpecificArchitecture, bool> Condition, Func<AppManifestSettings, AppManifestSettings> Change)> m_Entries = new();
-
-        public void Add(Func<AppPackageConfigurationWithSpecificArchitecture, bool> condition, Func<AppManifestSettings, AppManifestSettings> change) => m_Entries.Add((condition, change));
+        // No app package is built here, so the changes are never applied.
+        public void Add(Func<AppPackageConfigurationWithSpecificArchitecture, bool> condition, Func<AppManifestSettings, AppManifestSettings> change) { }
     }
 
     public class AppPackage

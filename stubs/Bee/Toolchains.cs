@@ -54,13 +54,12 @@ namespace Bee.NativeProgramSupport
     {
         readonly Func<CompilerSettings> m_DefaultSettings;
 
-        public CLikeCompiler(Func<CompilerSettings> defaultSettings, string objectExtension = "o")
+        public CLikeCompiler(Func<CompilerSettings> defaultSettings)
         {
             m_DefaultSettings = defaultSettings;
-            ObjectExtension = objectExtension;
         }
 
-        public string ObjectExtension { get; }
+        public string ObjectExtension => "o";
         public CompilerSettings DefaultSettings => m_DefaultSettings();
 
         /// <summary>Customisations that reach only settings of type T, and only where the predicate holds.</summary>
@@ -88,7 +87,6 @@ namespace Bee.NativeProgramSupport
         /// <summary>Whether libraries that prefer being shared are built as dynamic libraries (else they are linked statically).</summary>
         public virtual bool SupportsDynamicLinking => true;
         public virtual Building.CachingMode CachingMode => Building.CachingMode.None;
-        public override string ToString() => $"{GetType().Name}({LegacyPlatformIdentifier})";
     }
 
     /// <summary>Toolchains the build system can download; nothing is downloaded on this host, so they point where a download would go.</summary>
@@ -102,7 +100,7 @@ namespace Bee.NativeProgramSupport
     {
         static T With<T>(T s, Func<ClangCompilerSettings, ClangCompilerSettings> change) where T : ClangCompilerSettings => (T)change(s);
 
-        public static T WithLlvmDseBugWorkaroundEnabled<T>(this T s, bool value) where T : ClangCompilerSettings => With(s, c => c with { LlvmDseBugWorkaround = value });
+        public static T WithLlvmDseBugWorkaroundEnabled<T>(this T s, bool value) where T : ClangCompilerSettings => s;
         public static T WithSanitizerAbortOnFirstError<T>(this T s, bool value) where T : ClangCompilerSettings => With(s, c => c with { SanitizerAbortOnFirstError = value });
         public static T WithSanitizers<T>(this T s, params Sanitizer[] sanitizers) where T : ClangCompilerSettings => With(s, c => c with { Sanitizers = sanitizers });
         public static T WithEmbedBitcode<T>(this T s, bool value) where T : ClangCompilerSettings => With(s, c => c with { EmbedBitcode = value });
@@ -146,7 +144,6 @@ namespace Bee.Toolchain.LLVM
 
     public record ClangCompilerSettings : GccLikeCompilerSettings
     {
-        public bool LlvmDseBugWorkaround { get; init; }
         public bool SanitizerAbortOnFirstError { get; init; }
         public Sanitizer[] Sanitizers { get; init; } = Array.Empty<Sanitizer>();
         public bool EmbedBitcode { get; init; }
@@ -175,28 +172,17 @@ namespace Bee.Toolchain.Linux
             : base(arch, toolchain, osVersion, clangVersion)
         {
             m_Target = target;
-            ToolSuffix = toolSuffix ?? "";
-            m_BinPath = binPath;
             m_SysRoot = sysRoot;
         }
 
         readonly string m_Target;
-        readonly NPath m_BinPath;
         readonly NPath m_SysRoot;
 
-        public string ToolSuffix { get; }
         public override string Target => m_Target;
-        public override NPath BinPath => m_BinPath;
         public override NPath SysRoot => m_SysRoot;
-        public override NPath CppCompilerPath => BinPath.Combine("clang++" + ToolSuffix + HostPlatform.Exe);
-        public override NPath CCompilerPath => BinPath.Combine("clang" + ToolSuffix + HostPlatform.Exe);
     }
 
-    public record LinuxDynamicLinkerSettings : LdDynamicLinkerSettings
-    {
-        public bool SplitOutStrippedSymbols { get; init; } = true;
-        public bool PutDebugSymbolsNextToExecutable { get; init; } = true;
-    }
+    public record LinuxDynamicLinkerSettings : LdDynamicLinkerSettings;
 
     public class LinuxClangToolchain : ToolChain
     {
@@ -208,8 +194,9 @@ namespace Bee.Toolchain.Linux
 
     public static class LinuxSettingsExtensions
     {
-        public static T WithSplitOutStrippedSymbols<T>(this T s, bool value) where T : LinuxDynamicLinkerSettings => (T)((LinuxDynamicLinkerSettings)s with { SplitOutStrippedSymbols = value });
-        public static T WithPutDebugSymbolsNextToExecutable<T>(this T s, bool value) where T : LinuxDynamicLinkerSettings => (T)((LinuxDynamicLinkerSettings)s with { PutDebugSymbolsNextToExecutable = value });
+        // The link here keeps the symbols in the binary, so these choices are taken and not kept.
+        public static T WithSplitOutStrippedSymbols<T>(this T s, bool value) where T : LinuxDynamicLinkerSettings => s;
+        public static T WithPutDebugSymbolsNextToExecutable<T>(this T s, bool value) where T : LinuxDynamicLinkerSettings => s;
 
         public static ICustomizationFor<LinuxDynamicLinkerSettings> DynamicLinkerSettingsForLinux(this NativeProgram program) => new CustomizationList<LinuxDynamicLinkerSettings>(program.DynamicLinkerCustomizations);
     }
@@ -227,13 +214,9 @@ namespace Bee.Toolchain.Emscripten
         public static EmscriptenSdkLocator LocatorWasm { get; } = new EmscriptenSdkLocator();
 
         public override Platform Platform => new WebGLPlatform();
-        public override NPath BinPath => Path;
         public override NPath CppCompilerPath => Path.Combine("em++");
         public override NPath CCompilerPath => Path.Combine("emcc");
         public override NPath StaticLinkerPath => Path.Combine("emar");
-        public override NPath DynamicLinkerPath => CppCompilerPath;
-        public override bool Equals(object obj) => obj is EmscriptenSdk other && other.Path == Path;
-        public override int GetHashCode() => Path.GetHashCode();
     }
 
     /// <summary>Finds Emscripten the way a user's installation is found: the EMSDK variable, else em++ on PATH.</summary>
@@ -255,8 +238,7 @@ namespace Bee.Toolchain.Emscripten
             (Environment.GetEnvironmentVariable("PATH") ?? "").Split(System.IO.Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
                 .Select(d => d.ToNPath())
                 .Where(d => d.FileExists("em++"))
-                .Select(d => new EmscriptenSdk(d, EmscriptenArchitecture.Wasm))
-                .Distinct();
+                .Select(d => new EmscriptenSdk(d, EmscriptenArchitecture.Wasm));
     }
 
     public record EmscriptenCompilerSettings : ClangCompilerSettings
@@ -288,13 +270,10 @@ namespace Bee.Toolchain.Emscripten
 
     public static class EmscriptenSettingsExtensions
     {
-        static EmscriptenDynamicLinkerSettings Set(EmscriptenDynamicLinkerSettings s, string name, string value) =>
-            s with { EmscriptenSettings = s.EmscriptenSettings.Where(e => e.Name != name).Append((name, value)).ToArray() };
-
         public static EmscriptenCompilerSettings WithMultithreading_Compiler(this EmscriptenCompilerSettings s, EmscriptenMultithreadingMode mode) => s with { Multithreading = mode };
         public static EmscriptenDynamicLinkerSettings WithMultithreading_Linker(this EmscriptenDynamicLinkerSettings s, EmscriptenMultithreadingMode mode) => s with { Multithreading = mode };
         public static EmscriptenDynamicLinkerSettings WithThreadProfiler(this EmscriptenDynamicLinkerSettings s, bool value) => s with { ThreadProfiler = value };
-        public static EmscriptenDynamicLinkerSettings WithEmscriptenSetting(this EmscriptenDynamicLinkerSettings s, string name, string value) => Set(s, name, value);
+        public static EmscriptenDynamicLinkerSettings WithEmscriptenSetting(this EmscriptenDynamicLinkerSettings s, string name, string value) => s with { EmscriptenSettings = s.EmscriptenSettings.Where(e => e.Name != name).Append((name, value)).ToArray() };
         public static EmscriptenDynamicLinkerSettings WithPreloadFile(this EmscriptenDynamicLinkerSettings s, NPath file, string mountPath) => s with { PreloadFiles = s.PreloadFiles.Append((file, mountPath)).ToArray() };
         public static EmscriptenDynamicLinkerSettings WithOptLevel(this EmscriptenDynamicLinkerSettings s, string level) => s with { OptLevel = level };
         public static EmscriptenDynamicLinkerSettings WithDebugLevel(this EmscriptenDynamicLinkerSettings s, string level) => s with { DebugLevel = level };
@@ -323,7 +302,7 @@ namespace Bee.Toolchain.Emscripten
 namespace Bee.Toolchain.Android
 {
     public enum AndroidLinkTimeOptimization { None, Thin }
-    public enum StripOptions { KeepAll, StripDebugSymbols, StripAll, Sections }
+    public enum StripOptions { KeepAll, StripDebugSymbols, Sections }
 
     /// <summary>An Android NDK folder. Its version comes from source.properties; it can build here when it has clang for this host.</summary>
     public class AndroidNdk : Sdk, IComparable<AndroidNdk>
@@ -339,13 +318,10 @@ namespace Bee.Toolchain.Android
         public NPath GNUTools => LlvmTools;
         public override NPath BinPath => LlvmTools;
         public override NPath SysRoot => LlvmTools.Parent.Combine("sysroot");
-        public override NPath StaticLinkerPath => LlvmTools.Combine("llvm-ar" + HostPlatform.Exe);
         public bool CanBuild => CppCompilerPath.FileExists();
-        public override bool SupportedOnHostPlatform => CanBuild;
-        public int ApiLevel { get; init; } = 21;
 
         /// <summary>The clang target triple, e.g. aarch64-linux-android21.</summary>
-        public string Target => (Architecture.IsArm64 ? "aarch64-linux-android" : Architecture.IsArmv7 ? "armv7a-linux-androideabi" : Architecture.IsX64 ? "x86_64-linux-android" : "i686-linux-android") + ApiLevel;
+        public string Target => (Architecture.IsArm64 ? "aarch64-linux-android" : Architecture.IsArmv7 ? "armv7a-linux-androideabi" : Architecture.IsX64 ? "x86_64-linux-android" : "i686-linux-android") + 21;
 
         static Version ReadVersion(NPath path)
         {
@@ -390,7 +366,7 @@ namespace Bee.Toolchain.Android
             {
                 var sdkRoots = new[] { Environment.GetEnvironmentVariable("ANDROID_HOME"), Environment.GetEnvironmentVariable("ANDROID_SDK_ROOT"), Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/Android/Sdk" };
                 return sdkRoots.Where(r => !string.IsNullOrEmpty(r)).Select(r => r.ToNPath().Combine("ndk")).Where(d => d.DirectoryExists())
-                    .SelectMany(d => d.Directories()).Where(d => d.FileExists("source.properties")).Select(UseSpecific).Distinct().ToArray();
+                    .SelectMany(d => d.Directories()).Where(d => d.FileExists("source.properties")).Select(UseSpecific).ToArray();
             }
         }
     }
@@ -435,7 +411,6 @@ namespace Bee.Toolchain.Android
         public static string FlagForOptions(StripOptions options) => options switch
         {
             StripOptions.StripDebugSymbols => "--strip-debug",
-            StripOptions.StripAll => "--strip-all",
             StripOptions.Sections => "--only-keep-debug",
             _ => "",
         };
@@ -485,10 +460,12 @@ namespace Bee.Toolchain.Xcode
             {
                 var match = Regex.Match(plist.ReadAllText(), @"<key>CFBundleShortVersionString</key>\s*<string>([0-9.]+)</string>");
                 if (match.Success)
-                    version = Version.Parse(match.Groups[1].Value.Contains('.') ? match.Groups[1].Value : match.Groups[1].Value + ".0");
+                    version = ParseVersion(match.Groups[1].Value);
             }
             return new XcodeInstallation(path, version, false);
         }
+
+        internal static Version ParseVersion(string v) => Version.Parse(v.Contains('.') ? v : v + ".0");
 
         public IEnumerable<XcodeInstallation> SystemInstalledSdks =>
             "/Applications".ToNPath().DirectoryExists()
@@ -546,7 +523,7 @@ namespace Bee.Toolchain.Xcode
         public XcodePlatformSdk SystemInstallationFromPath(NPath path)
         {
             var match = Regex.Match(path.FileName, @"([0-9]+(\.[0-9]+)*)\.sdk$");
-            var version = match.Success ? Version.Parse(match.Groups[1].Value.Contains('.') ? match.Groups[1].Value : match.Groups[1].Value + ".0") : new Version(0, 0);
+            var version = match.Success ? XcodeInstallationLocator.ParseVersion(match.Groups[1].Value) : new Version(0, 0);
             return new XcodePlatformSdk(path, m_Identifier, version, false);
         }
 
@@ -592,8 +569,6 @@ namespace Bee.Toolchain.Xcode
         public bool? ObjcArc { get; init; }
     }
 
-    public record XcodeDynamicLinkerSettings : DynamicLinkerSettings;
-
     public record AppleDeviceAppPListManifestSettings : AppManifestSettings
     {
         public string BundleIdentifier { get; init; }
@@ -605,7 +580,7 @@ namespace Bee.Toolchain.Xcode
 
         public string MinOSVersion { get; }
         public override CLikeCompiler CppCompiler { get; } = new CLikeCompiler(() => new XcodeClangCompilerSettings());
-        public override DynamicLinkerSettings DefaultDynamicLinkerSettings => new XcodeDynamicLinkerSettings();
+        public override DynamicLinkerSettings DefaultDynamicLinkerSettings => new DynamicLinkerSettings();
         public override NativeProgramFormat DynamicLibraryFormat { get; } = new NativeProgramFormat("dylib");
     }
 
@@ -650,7 +625,7 @@ namespace Bee.Toolchain.MacOS
 
     public class MacToolchain : XcodeToolchain
     {
-        public MacToolchain(MacSdk sdk, string minOSVersion = null, StdLib stdlib = StdLib.Automatic) : base(sdk, minOSVersion) { }
+        public MacToolchain(MacSdk sdk, string minOSVersion, StdLib stdlib) : base(sdk, minOSVersion) { }
     }
 
     public static class MacSettingsExtensions
@@ -663,11 +638,11 @@ namespace Bee.Toolchain.MacOS
 namespace Bee.Toolchain.VisualStudio
 {
     public enum DebugInformationFormat { None }
-    public enum ExceptionSettings { None, Cpp }
+    public enum ExceptionSettings { Cpp }
     public enum IteratorDebugging { Disabled }
     public enum IncrementalLinkingMode { Yes }
     public enum SubSystemType { Console, Windows }
-    public enum LinkerDebugMode { Off, Full }
+    public enum LinkerDebugMode { Off }
 
     /// <summary>A Windows SDK with the build number its headers are for.</summary>
     public class VisualStudioSdk : Sdk
@@ -676,42 +651,27 @@ namespace Bee.Toolchain.VisualStudio
 
         public string SdkBuildVersion { get; }
         public override Platform Platform => new WindowsPlatform();
-        public override bool SupportedOnHostPlatform => HostPlatform.IsWindows;
     }
 
-    public record MsvcCompilerSettings : CompilerSettings
-    {
-        public DebugInformationFormat DebugInformationFormat { get; init; }
-        public ExceptionSettings ExceptionSettings { get; init; }
-        public bool Unicode { get; init; }
-        public IteratorDebugging IteratorDebugging { get; init; }
-        public bool AdditionalSecurityChecks { get; init; }
-    }
+    public record MsvcCompilerSettings : CompilerSettings;
 
-    public record MsvcDynamicLinkerSettings : DynamicLinkerSettings
-    {
-        public string EntryPoint { get; init; }
-        public bool StrippedSymbolsFile { get; init; } = true;
-        public IncrementalLinkingMode IncrementalLinking { get; init; }
-        public string[] NoDefaultLibs { get; init; } = Array.Empty<string>();
-        public SubSystemType SubSystemType { get; init; }
-        public LinkerDebugMode DebugMode { get; init; } = LinkerDebugMode.Full;
-    }
+    public record MsvcDynamicLinkerSettings : DynamicLinkerSettings;
 
     public static class MsvcSettingsExtensions
     {
-        public static MsvcCompilerSettings WithDebugInformationFormat(this MsvcCompilerSettings s, DebugInformationFormat value) => s with { DebugInformationFormat = value };
-        public static MsvcCompilerSettings WithExceptionSettings(this MsvcCompilerSettings s, ExceptionSettings value) => s with { ExceptionSettings = value };
-        public static MsvcCompilerSettings WithUnicode(this MsvcCompilerSettings s, bool value) => s with { Unicode = value };
-        public static MsvcCompilerSettings WithIteratorDebugging(this MsvcCompilerSettings s, IteratorDebugging value) => s with { IteratorDebugging = value };
-        public static MsvcCompilerSettings WithAdditionalSecurityChecks(this MsvcCompilerSettings s, bool value) => s with { AdditionalSecurityChecks = value };
+        // No MSVC toolchain runs on this host, so these settings are taken and not kept.
+        public static MsvcCompilerSettings WithDebugInformationFormat(this MsvcCompilerSettings s, DebugInformationFormat value) => s;
+        public static MsvcCompilerSettings WithExceptionSettings(this MsvcCompilerSettings s, ExceptionSettings value) => s;
+        public static MsvcCompilerSettings WithUnicode(this MsvcCompilerSettings s, bool value) => s;
+        public static MsvcCompilerSettings WithIteratorDebugging(this MsvcCompilerSettings s, IteratorDebugging value) => s;
+        public static MsvcCompilerSettings WithAdditionalSecurityChecks(this MsvcCompilerSettings s, bool value) => s;
 
-        public static MsvcDynamicLinkerSettings WithEntryPoint(this MsvcDynamicLinkerSettings s, string value) => s with { EntryPoint = value };
-        public static MsvcDynamicLinkerSettings WithStrippedSymbolsFile(this MsvcDynamicLinkerSettings s, bool value) => s with { StrippedSymbolsFile = value };
-        public static MsvcDynamicLinkerSettings WithIncrementalLinking(this MsvcDynamicLinkerSettings s, IncrementalLinkingMode value) => s with { IncrementalLinking = value };
-        public static MsvcDynamicLinkerSettings WithNoDefaultLibs(this MsvcDynamicLinkerSettings s, string[] libs) => s with { NoDefaultLibs = libs };
-        public static MsvcDynamicLinkerSettings WithSubSystemType(this MsvcDynamicLinkerSettings s, SubSystemType value) => s with { SubSystemType = value };
-        public static MsvcDynamicLinkerSettings WithDebugMode(this MsvcDynamicLinkerSettings s, LinkerDebugMode value) => s with { DebugMode = value };
+        public static MsvcDynamicLinkerSettings WithEntryPoint(this MsvcDynamicLinkerSettings s, string value) => s;
+        public static MsvcDynamicLinkerSettings WithStrippedSymbolsFile(this MsvcDynamicLinkerSettings s, bool value) => s;
+        public static MsvcDynamicLinkerSettings WithIncrementalLinking(this MsvcDynamicLinkerSettings s, IncrementalLinkingMode value) => s;
+        public static MsvcDynamicLinkerSettings WithNoDefaultLibs(this MsvcDynamicLinkerSettings s, string[] libs) => s;
+        public static MsvcDynamicLinkerSettings WithSubSystemType(this MsvcDynamicLinkerSettings s, SubSystemType value) => s;
+        public static MsvcDynamicLinkerSettings WithDebugMode(this MsvcDynamicLinkerSettings s, LinkerDebugMode value) => s;
 
         public static ICustomizationFor<MsvcCompilerSettings> CompilerSettingsForMsvc(this NativeProgram program) => new CustomizationList<MsvcCompilerSettings>(program.CompilerCustomizations);
         public static ICustomizationFor<MsvcDynamicLinkerSettings> DynamicLinkerSettingsForMsvc(this NativeProgram program) => new CustomizationList<MsvcDynamicLinkerSettings>(program.DynamicLinkerCustomizations);

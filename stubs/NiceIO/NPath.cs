@@ -10,13 +10,12 @@ namespace NiceIO
     public enum SlashMode
     {
         Native,
-        Forward,
-        Backward
+        Forward
     }
 
-    public partial class NPath : IEquatable<NPath>
+    public class NPath : IEquatable<NPath>
     {
-        // The path is kept normalised with forward slashes; a rooted path keeps its root ("/" or "C:/").
+        // The path is kept normalised with forward slashes; a rooted path keeps its root "/".
         readonly string _path;
 
         public NPath(string path)
@@ -32,10 +31,8 @@ namespace NiceIO
             string root = "";
             if (path.StartsWith("/"))
                 root = "/";
-            else if (path.Length >= 2 && path[1] == ':' && char.IsLetter(path[0]))
-                root = path.Substring(0, 2) + "/";
             var parts = new List<string>();
-            foreach (var part in path.Substring(root == "/" ? 1 : root.Length > 0 ? 2 : 0).Split('/'))
+            foreach (var part in path.Substring(root.Length).Split('/'))
             {
                 if (part.Length == 0 || part == ".")
                     continue;
@@ -56,7 +53,7 @@ namespace NiceIO
 
         public static NPath CurrentDirectory => new NPath(Directory.GetCurrentDirectory());
 
-        public bool IsRelative => !(_path.StartsWith("/") || (_path.Length >= 3 && _path[1] == ':' && _path[2] == '/'));
+        bool IsRelative => !_path.StartsWith("/");
 
         public NPath Combine(params string[] append)
         {
@@ -127,23 +124,20 @@ namespace NiceIO
             int common = 0;
             while (common < mine.Length && common < theirs.Length && mine[common] == theirs[common])
                 common++;
-            if (common == 0 && !IsRelative)
-                return this;
             var parts = Enumerable.Repeat("..", theirs.Length - common).Concat(mine.Skip(common));
             return new NPath(string.Join("/", parts));
         }
 
-        public bool Exists(string append = "") => FileExists(append) || DirectoryExists(append);
+        public bool Exists() => FileExists() || DirectoryExists();
 
         public bool FileExists(string append = "") => File.Exists(Combine(append).ToString(SlashMode.Native));
 
         public bool DirectoryExists(string append = "") => Directory.Exists(Combine(append).ToString(SlashMode.Native));
 
-        public NPath EnsureDirectoryExists(string append = "")
+        public NPath EnsureDirectoryExists()
         {
-            var path = Combine(append);
-            Directory.CreateDirectory(path.ToString(SlashMode.Native));
-            return path;
+            Directory.CreateDirectory(ToString(SlashMode.Native));
+            return this;
         }
 
         public NPath EnsureParentDirectoryExists()
@@ -214,18 +208,8 @@ namespace NiceIO
 
         public override string ToString() => _path;
 
-        public string ToString(SlashMode slashMode)
-        {
-            switch (slashMode)
-            {
-                case SlashMode.Backward:
-                    return _path.Replace('/', '\\');
-                case SlashMode.Native:
-                    return Path.DirectorySeparatorChar == '\\' ? _path.Replace('/', '\\') : _path;
-                default:
-                    return _path;
-            }
-        }
+        // Linux is the only host: native slashes are forward slashes.
+        public string ToString(SlashMode slashMode) => _path;
 
         public string InQuotes() => "\"" + _path + "\"";
 

@@ -85,11 +85,12 @@ namespace BeeBackend
             var needed = new HashSet<int>();
             var toVisit = new Stack<int>(roots.Select(n => n.Index));
             while (toVisit.Count > 0)
-                if (needed.Add(toVisit.Peek()))
-                    foreach (var dependency in _dag.DagNodes[toVisit.Pop()].ToBuildDependencies)
+            {
+                var i = toVisit.Pop();
+                if (needed.Add(i))
+                    foreach (var dependency in _dag.DagNodes[i].ToBuildDependencies)
                         toVisit.Push(dependency);
-                else
-                    toVisit.Pop();
+            }
 
             var succeeded = new Dictionary<int, bool>();
             var running = new Dictionary<Task<bool?>, int>();
@@ -162,13 +163,19 @@ namespace BeeBackend
                 if (!_recorded.TryGetValue(node.Annotation, out var recorded) || recorded != signature)
                     return false;
             var outputs = node.Outputs.Select(S).ToArray();
-            if (!outputs.All(o => File.Exists(o) || Directory.Exists(o)))
+            var directories = node.TargetDirectories.Select(S).ToArray();
+            if (!outputs.All(o => File.Exists(o) || Directory.Exists(o)) || !directories.All(Directory.Exists))
                 return false;
             var inputs = node.Inputs.Select(S).Where(i => File.Exists(i) || Directory.Exists(i)).ToArray();
-            return inputs.Length == 0 || outputs.Length == 0 || inputs.Max(LastWriteTime) <= outputs.Min(LastWriteTime);
+            var times = outputs.Select(LastWriteTime).Concat(directories.Select(NewestWriteTime)).ToArray();
+            return inputs.Length == 0 || times.Length == 0 || inputs.Max(LastWriteTime) <= times.Min();
         }
 
         static DateTime LastWriteTime(string path) => File.Exists(path) ? File.GetLastWriteTimeUtc(path) : Directory.GetLastWriteTimeUtc(path);
+
+        // A target directory is as new as the newest file in it; one that holds no files (the Symbols folder) only has to exist.
+        static DateTime NewestWriteTime(string directory) =>
+            Directory.EnumerateFiles(directory, "*", SearchOption.AllDirectories).Select(File.GetLastWriteTimeUtc).DefaultIfEmpty(DateTime.MaxValue).Max();
 
         (int, string) Execute(DagNode node)
         {
@@ -188,8 +195,6 @@ namespace BeeBackend
                         var startInfo = new ProcessStartInfo("/bin/sh") { RedirectStandardOutput = true, RedirectStandardError = true };
                         startInfo.ArgumentList.Add("-c");
                         startInfo.ArgumentList.Add(node.Action);
-                        foreach (var variable in node.EnvironmentVariables)
-                            startInfo.Environment[S(variable.Key)] = S(variable.Value);
                         var output = new StringBuilder();
                         using (var process = new Process { StartInfo = startInfo })
                         {
