@@ -55,7 +55,7 @@ namespace Tests
             return new CompilationRequestConfiguration(compilationSettings, toolchain, settings ?? new SettingsForConversionAndCompilation(), false);
         }
 
-        static void WithEnvironmentVariable(string name, string value, Action action)
+        internal static void WithEnvironmentVariable(string name, string value, Action action)
         {
             Environment.SetEnvironmentVariable(name, value);
             try { action(); }

@@ -119,12 +119,17 @@ namespace Tests
             var (environment, cpp) = Prepare(root, "android_arm64");
             root.Combine("dist/external/xamarin-android").EnsureDirectoryExists();
             var ndk = root.Combine("ndk");
-            ndk.Combine("source.properties").WriteAllText("Pkg.Desc = Android NDK\nPkg.Revision = 23.1.7779620\n");
-            ndk.Combine("toolchains/llvm/prebuilt/linux-x86_64/bin/clang++").WriteAllText("");
+            // The NDK given on the command line is taken before the user's default one.
+            foreach (var folder in new[] { ndk, root.Combine("ndk-default") })
+            {
+                folder.Combine("source.properties").WriteAllText("Pkg.Desc = Android NDK\nPkg.Revision = 23.1.7779620\n");
+                folder.Combine("toolchains/llvm/prebuilt/linux-x86_64/bin/clang++").WriteAllText("");
+            }
             var (compilation, shared) = Settings(BuildConfiguration.Debug, false);
             shared.StaticLibIl2Cpp = true;
             var android = new AndroidBuildLogic(environment);
-            var toolchain = android.UserAvailableToolchainFor(Architecture.Arm64, ndk, null);
+            ToolChain toolchain = null;
+            BuildLogicTests.WithEnvironmentVariable("ANDROID_NDK_ROOT", root.Combine("ndk-default").ToString(), () => toolchain = android.UserAvailableToolchainFor(Architecture.Arm64, ndk, null));
             var config = new CompilationRequestConfiguration(compilation, toolchain, shared, false);
 
             GeneratedCode(environment, android, cpp, shared).SetupSpecificConfiguration(config, toolchain.DynamicLibraryFormat);
@@ -139,6 +144,35 @@ namespace Tests
             var link = CommandFor("Link_Android_arm64", "game.so");
             foreach (var part in new[] { "-shared", "-llog", "-Wl,-z,noexecstack", "-Wl,--export-dynamic", "-Wl,--wrap=sigaction" })
                 Assert.Contains($" {part} ", link);
+        }
+
+        /// <summary>
+        /// With the new class library, the platform's native class-library parts get the defines of
+        /// their own library and of the architecture they are built for (here the x64 simulator).
+        /// </summary>
+        [Theory]
+        [InlineData("iOS", "x64", "C_IOS_x64", "pal_io.c", " -DHOST_64BIT -DHOST_AMD64 -DTARGET_64BIT -DTARGET_AMD64 ", "ARM64")]
+        [InlineData("WebGL", "EmscriptenJavaScript", "C_WebGL_wasm", "pal_locale.c", " -DTARGET_WASM ", "ZLIB")]
+        public void NewClassLibraryPartsGetTheDefinesOfTheirLibraryAndArchitecture(string platform, string architecture, string action, string source, string defines, string absent)
+        {
+            var root = BuildLogicTests.NewTempDirectory("nativeprogram");
+            var environment = BuildLogicTests.NewEnvironment(root, "unityaot2-linux");
+            environment.SkipNativeDependencies = true;
+            environment.BclDistributionDirectory = root.Combine("bcl").ToString();
+            root.Combine($"dist/Platforms/{(platform == "iOS" ? "IOS" : platform)}/il2cpp").EnsureDirectoryExists();
+            var cpp = root.Combine("cpp");
+            cpp.Combine("a.cpp").WriteAllText("int main() { return 0; }\n");
+            Backend.Current = new Backend { ArtifactsPath = root.Combine("artifacts") };
+            var logic = PlatformBuildLogic.GetPlatformBuildLogic(platform, environment);
+            var toolchain = logic.UserAvailableToolchainFor(BeeArchitectures.For(architecture), "/xcode", "/sdk", true);
+            var shared = new SettingsForConversionAndCompilation { Dotnetprofile = "unityaot2-linux" };
+            var config = new CompilationRequestConfiguration(new CompilationSettings(), toolchain, shared, false);
+
+            GeneratedCode(environment, logic, cpp, shared).SetupSpecificConfiguration(config, toolchain.DynamicLibraryFormat);
+
+            var compile = CommandFor(action, source);
+            Assert.Contains(defines, compile);
+            Assert.DoesNotContain(absent, compile);
         }
     }
 }

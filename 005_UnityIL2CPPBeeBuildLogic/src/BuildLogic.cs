@@ -759,9 +759,8 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             // StaticLibIl2Cpp chooses static or shared linking of the bundled runtime.
             generatedCode.Libraries.Add(IfLibIL2CPP, settings => new NativeProgramAsLibrary(ReusableNativePrograms.LibIL2CPP) { BuildMode = settings.SettingsForConversionAndCompilation.StaticLibIl2Cpp ? NativeProgramLibraryBuildMode.PreferStatic : NativeProgramLibraryBuildMode.PreferShared });
             // ExternalLibIl2Cpp is a semicolon-separated list, and each entry is linked as a
-            // static library. An empty entry, such as one left by a trailing ';', still becomes a
-            // library.
-            generatedCode.Libraries.Add(IfExternalLibIl2Cpp, settings => settings.SettingsForConversionAndCompilation.ExternalLibIl2Cpp.Split(';').Select(f => new StaticLibrary((DeployableFile)f)));
+            // static library. Empty entries, such as one left by a trailing ';', are skipped.
+            generatedCode.Libraries.Add(IfExternalLibIl2Cpp, settings => settings.SettingsForConversionAndCompilation.ExternalLibIl2Cpp.Split(';', StringSplitOptions.RemoveEmptyEntries).Select(f => new StaticLibrary((DeployableFile)f)));
             // The two predicates are complements, so exceptions are enabled for every
             // configuration.
             generatedCode.Exceptions.Add(cfg => IfLibIL2CPP(cfg) || IfExternalLibIl2Cpp(cfg));

@@ -260,7 +260,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.Android
 
             var debugFilePath = global::Bee.Core.CopyTool.Instance().Setup($"{path}/{builtNativeProgram.Path.FileNameWithoutExtension}{(packagedByAar ? ".dbg.so" : ".dbg")}", builtNativeProgram.Path);
             var debugStrippedPath = global::Bee.Toolchain.Android.ObjCopy.Setup(config.ToolChain, debugFilePath, $"{path}/stripped/{builtNativeProgram.Path.FileName}",
-                config.CodeGen == global::Bee.NativeProgramSupport.CodeGen.Release ? global::Bee.Toolchain.Android.StripOptions.StripDebugSymbols : global::Bee.Toolchain.Android.StripOptions.KeepAll);
+                config.CodeGen is global::Bee.NativeProgramSupport.CodeGen.Release or global::Bee.NativeProgramSupport.CodeGen.Master ? global::Bee.Toolchain.Android.StripOptions.StripDebugSymbols : global::Bee.Toolchain.Android.StripOptions.KeepAll);
 
             var destinationNativeDebugSumFile = ObjCopySetupWithRemoveSection(config.ToolChain, debugFilePath, $"{path}/{builtNativeProgram.Path.FileNameWithoutExtension}{(packagedByAar ? ".sym.so" : ".sym")}",
                 global::Bee.Toolchain.Android.StripOptions.Sections, ".debug_*");
@@ -290,9 +290,9 @@ namespace Unity.IL2CPP.Bee.BuildLogic.Android
             }
 
             var ndks = locator.SystemInstalledSdks.OrderByDescending(s => s)
-                .Prepend(userDefinedNdk)
-                .Where(s => s != null)
                 .Prepend(locator.UserDefault)
+                .Where(s => s != null)
+                .Prepend(userDefinedNdk)
                 .Where(s => s != null)
                 .Distinct()
                 .ToArray();

@@ -90,8 +90,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.MacOSX
           // objc
           SystemNativeDirectory.Combine("pal_autoreleasepool.m"),
           SystemNativeDirectory.Combine("pal_environment.m"),
-          SystemNativeDirectory.Combine("pal_searchpath.m"),
-          SystemNativeDirectory.Combine("pal_datetime.m")
+          SystemNativeDirectory.Combine("pal_searchpath.m")
         );
 
         reusableNativePrograms.SystemGlobalizationNative.Defines.Add(ForMyPlatform, sharedDefines);

@@ -102,9 +102,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.WebGL
                 reusableNativePrograms.SystemNative.Libraries.Add(ForMyPlatform, c => new JavascriptLibrary(Il2CppDistributionDirectory.Combine("Platforms/WebGL/il2cpp/external/runtime/src/native/libs/System.Native/pal_random.UNITY_HACK.lib.js")));
 
                 ApplyCommonDefines(reusableNativePrograms.SystemIOCompressionNative);
-                // These defines are added to the globalization library, not to the compression
-                // library configured on the line above.
-                reusableNativePrograms.SystemGlobalizationNative.Defines.Add(ForMyPlatform, "INTERNAL_ZLIB", "MY_ZCALLOC");
+                reusableNativePrograms.SystemIOCompressionNative.Defines.Add(ForMyPlatform, "INTERNAL_ZLIB", "MY_ZCALLOC");
             }
 
             // Boehm GC is built without thread support and without mmap/munmap for Emscripten,

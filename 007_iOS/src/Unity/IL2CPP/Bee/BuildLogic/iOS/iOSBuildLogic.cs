@@ -61,7 +61,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.iOS
                     });
 
                 // These defines are used by the code imported from dotnet/runtime
-                var definesForSystemNative = new[]
+                Func<CompilationRequestConfiguration, string[]> definesForSystemNative = c => new[]
                 {
                     "COMPILER_SUPPORTS_W_RESERVED_IDENTIFIER",
                     "DISABLE_CONTRACTS",
@@ -76,12 +76,12 @@ namespace Unity.IL2CPP.Bee.BuildLogic.iOS
                     "_XOPEN_SOURCE",
                     "__APPLE_USE_RFC_3542",
                     "HOST_64BIT",
-                    "HOST_ARM64",
+                    c.ToolChain.Architecture.IsX64 ? "HOST_AMD64" : "HOST_ARM64",
                     "TARGET_64BIT",
-                    "TARGET_ARM64",
+                    c.ToolChain.Architecture.IsX64 ? "TARGET_AMD64" : "TARGET_ARM64",
                 };
-                // The 64-bit and ARM64 host and target defines are fixed, whatever architecture
-                // the toolchain is built for.
+                // The host and target architecture defines follow the toolchain: AMD64 for the x64
+                // simulator, ARM64 otherwise.
                 reusableNativePrograms.SystemNative.Defines.Add(ForMyPlatform, definesForSystemNative);
 
                 // This is normally enabled if you specify -d:Release to IL2CPP, but it is easy to forget, so just always enable it for production environments.
@@ -123,8 +123,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.iOS
                     SystemNativeDirectory.Combine("pal_iossupportversion.c"),
                     SystemNativeDirectory.Combine("pal_autoreleasepool.m"),
                     SystemNativeDirectory.Combine("pal_environment.m"),
-                    SystemNativeDirectory.Combine("pal_searchpath.m"),
-                    SystemNativeDirectory.Combine("pal_datetime.m")
+                    SystemNativeDirectory.Combine("pal_searchpath.m")
                     );
                 // Automatic reference counting is off for SystemNative but turned on for
                 // SystemGlobalizationNative below. The Objective-C sources of each library are
