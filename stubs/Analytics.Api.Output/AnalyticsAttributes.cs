@@ -1,5 +1,5 @@
 // Stand-in for the analytics output library (outside code): the attributes that describe an
-// analytics table to the writer that sends it, with the members the analytics model (003) uses.
+// analytics table to the writer that sends it, with the members Unity.IL2CPP.Api.Output.Analytics uses.
 using System;
 
 namespace Analytics.Api.Output
