@@ -262,19 +262,19 @@ namespace Unity.IL2CPP.Bee.BuildLogic.Android
             var debugStrippedPath = global::Bee.Toolchain.Android.ObjCopy.Setup(config.ToolChain, debugFilePath, $"{path}/stripped/{builtNativeProgram.Path.FileName}",
                 config.CodeGen is global::Bee.NativeProgramSupport.CodeGen.Release or global::Bee.NativeProgramSupport.CodeGen.Master ? global::Bee.Toolchain.Android.StripOptions.StripDebugSymbols : global::Bee.Toolchain.Android.StripOptions.KeepAll);
 
-            var destinationNativeDebugSumFile = ObjCopySetupWithRemoveSection(config.ToolChain, debugFilePath, $"{path}/{builtNativeProgram.Path.FileNameWithoutExtension}{(packagedByAar ? ".sym.so" : ".sym")}",
+            var destinationNativeDebugSymFile = ObjCopySetupWithRemoveSection(config.ToolChain, debugFilePath, $"{path}/{builtNativeProgram.Path.FileNameWithoutExtension}{(packagedByAar ? ".sym.so" : ".sym")}",
                 global::Bee.Toolchain.Android.StripOptions.Sections, ".debug_*");
 
             builtNativeProgram = builtNativeProgram with
             {
-                MainBinary = ObjCopySetupWithAddDebugLink(config.ToolChain, debugStrippedPath, $"{path}/{builtNativeProgram.Path.FileName}", destinationNativeDebugSumFile)
+                MainBinary = ObjCopySetupWithAddDebugLink(config.ToolChain, debugStrippedPath, $"{path}/{builtNativeProgram.Path.FileName}", destinationNativeDebugSymFile)
             };
 
             builtNativeProgram.Symbols = new global::Bee.Core.DeployablesCollection<global::Bee.Core.IDeployable>
             {
                 builtNativeProgram.Symbols,
                 new global::Bee.Core.DeployableFile(debugFilePath),
-                new global::Bee.Core.DeployableFile(destinationNativeDebugSumFile)
+                new global::Bee.Core.DeployableFile(destinationNativeDebugSymFile)
             };
 
             return base.PostProcessBuiltNativeProgram(builtNativeProgram, conv, config);

@@ -281,14 +281,14 @@ namespace Unity.IL2CPP.Bee.BuildLogic.iOS
 
             // The simulator and device SDKs are separate, so the target decides which SDK kind is
             // searched for and named in errors.
-            var teslaIdentifier = targetIsSimulator ? XcodePlatformSdk.Identifier.IPhoneSimulator : XcodePlatformSdk.Identifier.IPhoneOS;
+            var platformSdkIdentifier = targetIsSimulator ? XcodePlatformSdk.Identifier.IPhoneSimulator : XcodePlatformSdk.Identifier.IPhoneOS;
             // A custom toolchain and sysroot are used only when both are given. If only one is
             // given, it is ignored and the installed Xcode search below runs.
             if (toolChainPath != null && sysRootPath != null)
             {
                 // ToString(2) keeps only major and minor, so the SDK minimum 11.0 is passed as
                 // "11.0". The pinned toolchain passes "11" directly.
-                return new IOSToolchain(new iOSSdkWithCustomToolchainPath(architecture, toolChainPath, sysRootPath, teslaIdentifier), platformSdkMinVersion.ToString(2));
+                return new IOSToolchain(new iOSSdkWithCustomToolchainPath(architecture, toolChainPath, sysRootPath, platformSdkIdentifier), platformSdkMinVersion.ToString(2));
             }
 
             // This check comes before the Xcode search, so a host that cannot build for iOS gets
@@ -296,7 +296,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic.iOS
             if (!IOSSdk.LocatorArm64.Dummy.SupportedOnHostPlatform)
                 throw new ToolchainNotFoundException("C++ code builder is unable to build C++ code. iOS builds are not supported on this platform.");
 
-            GetCompatibleXcodeInstallation(architecture, xcodeMinVersion, platformSdkMinVersion, teslaIdentifier, out var compatibleSdk, out var compatibleInstallation);
+            GetCompatibleXcodeInstallation(architecture, xcodeMinVersion, platformSdkMinVersion, platformSdkIdentifier, out var compatibleSdk, out var compatibleInstallation);
 
             return new IOSToolchain(new IOSSdk(compatibleInstallation, compatibleSdk, architecture), platformSdkMinVersion.ToString(2));
         }

@@ -117,21 +117,21 @@ public class MappingReader
             // folder's own name. Forward slashes keep keys the same on every platform.
             string relativeSourcePath = file.RelativeTo(directory.Parent).ToString(SlashMode.Forward);
             FileOrderingTable fileOrderingTable = new FileOrderingTable();
-            MappingData[] array = ParseFile(file, relativeSourcePath);
-            if (array.Length == 0)
+            MappingData[] mappings = ParseFile(file, relativeSourcePath);
+            if (mappings.Length == 0)
             {
                 filesWithoutMappings.Add(file);
                 continue;
             }
             filesWithMappings.Add(file);
 
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < mappings.Length; i++)
             {
-                MappingData value = array[i];
-                dictionary.Add(value.Key, value);
+                MappingData mapping = mappings[i];
+                dictionary.Add(mapping.Key, mapping);
                 // The index is the mapping's position within its file. A file that repeats a
                 // Method in another assembly would make this Add throw.
-                fileOrderingTable.Add(value.Key.Method, i);
+                fileOrderingTable.Add(mapping.Key.Method, i);
             }
 
             // Files with no mappings get no ordering entry.
