@@ -11,7 +11,7 @@ public class Il2CppAnalyticsOutput
 /// Table name comes from Constants.DataTableName so the attribute and any other reference share one
 /// constant; 1 is passed as the table's second attribute argument.
 /// </summary>
-[AnalyticsTableAttribute(Constants.DataTableName, 1)]
+[AnalyticsTable(Constants.DataTableName, 1)]
 public class Il2CppDataTable
 {
     /// <summary>

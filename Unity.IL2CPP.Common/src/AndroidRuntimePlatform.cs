@@ -18,14 +18,13 @@ public class AndroidRuntimePlatform : RuntimePlatform
     /// </summary>
     public override RuntimeProfile UnityAot2Profile(Architecture architecture)
     {
-        RuntimeProfile runtimeProfile = architecture switch
+        return architecture switch
         {
             ARM64Architecture => Profile.UnityAot2AndroidArm64,
             ARMv7Architecture => Profile.UnityAot2AndroidArmv7,
             x64Architecture => Profile.UnityAot2AndroidX64,
             _ => throw new NotSupportedException(architecture.Name),
         };
-        return runtimeProfile;
     }
     public override RuntimeProfile UnityCoreClrProfile(Architecture architecture) => throw new NotSupportedException();
 

@@ -16,13 +16,12 @@ public class MacOSXRuntimePlatform : RuntimePlatform
     /// </summary>
     public override RuntimeProfile UnityAot2Profile(Architecture architecture)
     {
-        RuntimeProfile runtimeProfile = architecture switch
+        return architecture switch
         {
             x64Architecture => Profile.UnityAot2MacOSX64,
             ARM64Architecture => Profile.UnityAot2MacOSARM64,
             _ => throw new ArgumentException($"Unhandled architecture {architecture}"),
         };
-        return runtimeProfile;
     }
 
     /// <summary>
@@ -30,13 +29,12 @@ public class MacOSXRuntimePlatform : RuntimePlatform
     /// </summary>
     public override RuntimeProfile UnityCoreClrProfile(Architecture architecture)
     {
-        RuntimeProfile runtimeProfile = architecture switch
+        return architecture switch
         {
             x64Architecture => Profile.UnityCoreClrMacOSx64,
             ARM64Architecture => Profile.UnityCoreClrMacOSArm64,
             _ => throw new ArgumentException($"Unhandled architecture {architecture}"),
         };
-        return runtimeProfile;
     }
 
     public override bool IsDesktopPlatform => true;

@@ -15,14 +15,13 @@ public class WindowsDesktopRuntimePlatform : RuntimePlatform
     /// </summary>
     public override RuntimeProfile UnityAot2Profile(Architecture architecture)
     {
-        RuntimeProfile runtimeProfile = architecture switch
+        return architecture switch
         {
             x64Architecture => Profile.UnityAot2WindowsX64,
             x86Architecture => Profile.UnityAot2WindowsX86,
             ARM64Architecture => Profile.UnityAot2WindowsARM64,
             _ => throw new ArgumentException($"Unhandled architecture {architecture}"),
         };
-        return runtimeProfile;
     }
 
     /// <summary>
@@ -31,13 +30,12 @@ public class WindowsDesktopRuntimePlatform : RuntimePlatform
     /// </summary>
     public override RuntimeProfile UnityCoreClrProfile(Architecture architecture)
     {
-        RuntimeProfile runtimeProfile = architecture switch
+        return architecture switch
         {
             x64Architecture => Profile.UnityCoreClrWindows,
             ARM64Architecture => throw new NotImplementedException(),
             _ => throw new ArgumentException($"Unhandled architecture {architecture}"),
         };
-        return runtimeProfile;
     }
 
     public override bool IsDesktopPlatform => true;

@@ -27,7 +27,7 @@ namespace Unity.IL2CPP.Compile
                 ProfilerMode = il2CppCommandLineArguments.SettingsForConversionAndCompilation.ProfilerReport? ProfilerMode.GenerateTraceEvents : ProfilerMode.Disabled,
                 DagName = "bee",
                 DeferDagVerification = false,
-                Target = "FinalProgram",
+                Target = BuildProgram.FinalProgramAlias,
             };
             request.DataForBuildProgram.Add(() => dataForBuildProgram);
             // Blocks the calling thread until the whole build, including the backend, has
@@ -76,7 +76,7 @@ namespace Unity.IL2CPP.Compile
             {
                 //now, let's hook that tracelog into the manager so it will take care of merging that whole thing into one big
                 //trace event file.
-                tinyProfiler.AddExternalTraceEventsFile((string)tracelogPath);
+                tinyProfiler.AddExternalTraceEventsFile(tracelogPath);
             }
 
             return result;

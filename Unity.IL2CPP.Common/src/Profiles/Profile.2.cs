@@ -294,7 +294,7 @@ namespace Unity.IL2CPP.Common.Profiles
                     // Every concrete profile type is instantiated here, so each needs a public
                     // parameterless constructor. Two profiles with the same Name, ignoring case,
                     // make Add throw.
-                    var profile =(ProfileBase)GetProfile<ProfileBase>(profileType);
+                    var profile = GetProfile<ProfileBase>(profileType);
                     // A RuntimeProfile is also a CompileTimeProfile, so it is registered in both
                     // maps.
                     if (profile is RuntimeProfile runtimeProfile)
