@@ -176,7 +176,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             {
                 program.PublicDefines.Add(config => config.SettingsForConversionAndCompilation.WriteBarrierValidation, "IL2CPP_ENABLE_STRICT_WRITE_BARRIERS=1", "IL2CPP_ENABLE_WRITE_BARRIER_VALIDATION=1");
                 program.PublicDefines.Add(npc => npc.CompilationSettings.IncrementalGCTimeSlice != 0 ||
-                    npc.SettingsForConversionAndCompilation.WriteBarrierValidation, "IL2CPP_ENABLE_WRITE_BARRIERS" + "=" + "1");
+                    npc.SettingsForConversionAndCompilation.WriteBarrierValidation, "IL2CPP_ENABLE_WRITE_BARRIERS=1");
 
                 program.PublicDefines.Add(config => config.CompilationSettings.IncrementalGCTimeSlice != 0, compilationRequest => new[] { $"IL2CPP_INCREMENTAL_TIME_SLICE={compilationRequest.CompilationSettings.IncrementalGCTimeSlice}" });
                 program.IncludeDirectories.Add($"{BdwgcDirectory}/include");
@@ -340,9 +340,8 @@ namespace Unity.IL2CPP.Bee.BuildLogic
                 return !IsWindowsIntel(nativeProgramConfiguration);
             }
 
-            // This local points at the brotli sources. The brotli files below are added for every
-            // configuration.
-            var zlibSourceDirectory = RuntimeNativeDirectory.Combine("external/brotli");
+            // The brotli files below are added for every configuration.
+            var brotliSourceDirectory = RuntimeNativeDirectory.Combine("external/brotli");
             var systemIOCompressionZlibSourceDirectory = RuntimeNativeDirectory.Combine("external/zlib");
             var systemIOCompressionZlibIntelSourceDirectory = RuntimeNativeDirectory.Combine("external/zlib-intel");
 
@@ -377,39 +376,39 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             systemIOCompressionNative.Sources.Add(IsWindowsIntel, systemIOCompressionZlibIntelSourceDirectory.Combine("trees.c"));
             systemIOCompressionNative.Sources.Add(IsWindowsIntel, systemIOCompressionZlibIntelSourceDirectory.Combine("x86.c"));
             systemIOCompressionNative.Sources.Add(IsWindowsIntel, systemIOCompressionZlibIntelSourceDirectory.Combine("zutil.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("common/constants.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("common/context.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("common/dictionary.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("common/platform.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("common/transform.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("dec/bit_reader.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("dec/decode.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("dec/huffman.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("dec/state.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/backward_references.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/backward_references_hq.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/bit_cost.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/block_splitter.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/brotli_bit_stream.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/cluster.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/command.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/compress_fragment.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/compress_fragment_two_pass.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/dictionary_hash.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/encode.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/encoder_dict.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/entropy_encode.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/fast_log.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/histogram.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/literal_cost.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/memory.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/metablock.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/static_dict.c"));
-            systemIOCompressionNative.Sources.Add(zlibSourceDirectory.Combine("enc/utf8_util.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("common/constants.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("common/context.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("common/dictionary.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("common/platform.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("common/transform.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("dec/bit_reader.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("dec/decode.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("dec/huffman.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("dec/state.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/backward_references.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/backward_references_hq.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/bit_cost.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/block_splitter.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/brotli_bit_stream.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/cluster.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/command.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/compress_fragment.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/compress_fragment_two_pass.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/dictionary_hash.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/encode.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/encoder_dict.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/entropy_encode.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/fast_log.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/histogram.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/literal_cost.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/memory.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/metablock.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/static_dict.c"));
+            systemIOCompressionNative.Sources.Add(brotliSourceDirectory.Combine("enc/utf8_util.c"));
 
             systemIOCompressionNative.IncludeDirectories.Add(RuntimeNativeDirectory); // for pal_utilities.h
             systemIOCompressionNative.IncludeDirectories.Add(SystemGlobalizationNativeDirectory.Combine("../Common")); // for minipal/*.h
-            systemIOCompressionNative.IncludeDirectories.Add(zlibSourceDirectory.Combine("include")); // for brotli/*.h
+            systemIOCompressionNative.IncludeDirectories.Add(brotliSourceDirectory.Combine("include")); // for brotli/*.h
 
             systemIOCompressionNative.Defines.Add("INTERNAL_ZLIB");
             systemIOCompressionNative.Defines.Add("MY_ZCALLOC");
@@ -417,7 +416,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             systemIOCompressionNative.Defines.Add(IsWindowsIntel, "INTERNAL_ZLIB_INTEL");
 
             // Whole source directories are kept out of lumping, so each file compiles on its own.
-            systemIOCompressionNative.NonLumpableFiles.Add(zlibSourceDirectory);
+            systemIOCompressionNative.NonLumpableFiles.Add(brotliSourceDirectory);
             systemIOCompressionNative.NonLumpableFiles.Add(systemIOCompressionZlibSourceDirectory);
             systemIOCompressionNative.NonLumpableFiles.Add(systemIOCompressionZlibIntelSourceDirectory);
 
@@ -766,8 +765,8 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             generatedCode.Exceptions.Add(cfg => IfLibIL2CPP(cfg) || IfExternalLibIl2Cpp(cfg));
             generatedCode.RTTI.Add(npc => IfLibIL2CPP(npc) && npc.ToolChain.EnablingExceptionsRequiresRTTI);
             generatedCode.Defines.Add(configuration => configuration.CodeGen == CodeGen.Debug, "IL2CPP_DEBUG=1");
-            generatedCode.Defines.Add(IfExternalLibIl2Cpp, nt => ReusableNativePrograms.LibIL2CPP.PublicDefines.For(nt));
-            generatedCode.Defines.Add(IfCompileDebugger, nu => new[] { $"IL2CPP_DEBUGGER_PORT={nu.CompilationSettings.DebuggerPort}" });
+            generatedCode.Defines.Add(IfExternalLibIl2Cpp, config => ReusableNativePrograms.LibIL2CPP.PublicDefines.For(config));
+            generatedCode.Defines.Add(IfCompileDebugger, config => new[] { $"IL2CPP_DEBUGGER_PORT={config.CompilationSettings.DebuggerPort}" });
             generatedCode.Defines.Add("HAVE_BDWGC_GC");
             generatedCode.Defines.Add("BASELIB_INLINE_NAMESPACE=il2cpp_baselib");
             generatedCode.Defines.Add(config => ShouldBuildBaselibAsADynamicLibrary(config.Platform), "BASELIB_USE_DYNAMICLIBRARY=1");
@@ -874,8 +873,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             {
                 // Metadata goes under RelativeDataPath inside the package, the same path the
                 // runtime gets through IL2CPP_DEFAULT_DATA_DIR_PATH.
-                var metadataFiles = conversionResult.MetadataFiles with { DestinationSubDirectory = config.CompilationRequestConfiguration.CompilationSettings.RelativeDataPath.ToNPath() };
-                return metadataFiles;
+                return conversionResult.MetadataFiles with { DestinationSubDirectory = config.CompilationRequestConfiguration.CompilationSettings.RelativeDataPath.ToNPath() };
             });
 
             appPackage.DataFiles.Add(config =>

@@ -22,7 +22,7 @@ namespace Unity.IL2CPP.Bee.BuildLogic
             // on this platform, so the optimizer may not assume signed arithmetic never wraps or
             // that differently typed pointers never alias.
             program.CompilerSettingsForGccLike().Add(ForMyPlatform,
-                what => what.WithOptimization(StrictOverflowOptimization.Ignore).WithOptimization(StrictAliasingOptimization.Ignore)
+                compiler => compiler.WithOptimization(StrictOverflowOptimization.Ignore).WithOptimization(StrictAliasingOptimization.Ignore)
                 );
 
             // Only Debug and Profiling code gens get the LLVM dead-store workaround; other code
