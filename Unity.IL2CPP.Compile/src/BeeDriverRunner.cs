@@ -15,11 +15,11 @@ namespace Unity.IL2CPP.Compile
         public static BeeDriverResult ExecuteIl2Cpp(Unity.TinyProfiler.TinyProfiler2 tinyProfiler, Il2CppCommandLineArguments il2CppCommandLineArguments, NPath buildStateDir, out string dagFileJson, IL2CPPExeBuildProgramData dataForBuildProgram)
         {
             var compileStdoutMode = il2CppCommandLineArguments.CompilationRequest.CompileStdoutMode;
-            var buildProgramProgram = new InProcessBuildProgram(ProgramStdoutMode(compileStdoutMode), BuildProgram.Main);
+            var buildProgram = new InProcessBuildProgram(ProgramStdoutMode(compileStdoutMode), BuildProgram.Main);
             var backendProgram = BackendProgram(BackendStdoutMode(compileStdoutMode), il2CppCommandLineArguments.CompilationRequest.BeeJobs);
             var request = new BuildRequest
             {
-                BuildProgram = buildProgramProgram,
+                BuildProgram = buildProgram,
                 BackendProgram = backendProgram,
                 BuildStateDirectory = buildStateDir,
                 ProjectRoot = NPath.CurrentDirectory,
